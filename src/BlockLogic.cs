@@ -92,7 +92,7 @@ public class BlockLogic : MonoBehaviour
       endAnimationHash = Animator.StringToHash("EndAnimation");
     switch (GameFramework.currentMode)
     {
-      case GameFramework.ModeType.OfflineEditor:
+      case GameFramework.ModeType.SinglePlayer:
         fullPathToBlockCacheFile = string.Format("{0}{1}.{2}.json", (object) MetadataDB.cachePath, (object) GameFramework.lastSet.Value.ToString(), (object) GameFramework.lastLevel.Value.ToString());
         break;
     }
@@ -670,11 +670,11 @@ public class BlockLogic : MonoBehaviour
         localPosition.z = -0.1250517f;
         this.hitBlock.localPosition = localPosition;
         bool quickTap = this.timer.HasValue && (double) Time.time - (double) this.timer.Value < 0.25;
-        // Releasing a dragged block in the tray corner returns it to the tray. In editor and
-        // online modes its name is put back in the available list before the object is destroyed.
+        // Releasing a dragged block in the tray corner returns it to the tray. In player
+        // modes its name is put back in the available list before the object is destroyed.
         if (this.movePermission && (double) position.x > (double) this.blockPickerScr.hotZone.x && (double) position.y < (double) this.blockPickerScr.hotZone.y)
         {
-          if (GameFramework.currentMode == GameFramework.ModeType.OfflineEditor || GameFramework.currentMode == GameFramework.ModeType.OnlinePlayer)
+          if (GameFramework.currentMode == GameFramework.ModeType.SinglePlayer || GameFramework.currentMode == GameFramework.ModeType.OnlinePlayer)
           {
             this.blockPickerScr.availableBlocks.Add(this.hitBlock.name);
             this.blockPickerScr.RefreshAB();
@@ -756,7 +756,7 @@ public class BlockLogic : MonoBehaviour
     }
     // The pattern counts as a candidate only when the block centre lies over it (mask 2048, layer
     // 11).
-    if (GameFramework.currentMode == GameFramework.ModeType.OfflineEditor || GameFramework.currentMode == GameFramework.ModeType.OnlinePlayer)
+    if (GameFramework.currentMode == GameFramework.ModeType.SinglePlayer || GameFramework.currentMode == GameFramework.ModeType.OnlinePlayer)
     {
       if (Physics.CheckSphere(flatModel.position, 0.06f, 2048))
         nearbyBlocks.Add(this.gameFramework.patternPlaceholder);
@@ -863,7 +863,7 @@ public class BlockLogic : MonoBehaviour
               // snap.
               index2 = sortedClosest.Count;
               index3 = sortedMiddleDistances.Count;
-              if (GameFramework.currentMode == GameFramework.ModeType.OfflineEditor || GameFramework.currentMode == GameFramework.ModeType.OnlinePlayer)
+              if (GameFramework.currentMode == GameFramework.ModeType.SinglePlayer || GameFramework.currentMode == GameFramework.ModeType.OnlinePlayer)
               {
                 // The win check runs only when the tray is empty and every pattern model is
                 // placed. Two children of this transform are not counted as placed blocks.

@@ -266,7 +266,7 @@ public class GPGSOperations
         {
             var msg = "JSON structure of saveState2 is corrupted.";
             Debug.LogError(msg + " Details: " + e.Message);
-            AnalyticsPlugin.LogException("GPGSOperations.SaveMerger", msg);
+            AnalyticsPlugin.LogException("GPGSOperations.SaveMerger", msg, false);
         }
         
         return SaveMerger(parsedSaveMetadata2, parsedSaveMetadata1, useLocalInsteadOfState1);

@@ -56,7 +56,7 @@ public class ScreenFader : MonoBehaviour, IPointerClickHandler {
 
 		//change() func controls which state will be triggered (to play specific animation type)
 		//NOTE: GameLevelScene is checked separately
-		if (loadLevelTarget == Scene.GameLevelScene && GameFramework.currentMode == GameMode.SinglePlayer) {
+		if (loadLevelTarget == Scene.GameLevelScene && GameFramework.currentMode == GameFramework.ModeType.SinglePlayer) {
 			//Load quotation text if possible
 			try {
 				// Any missing set, level or quote is ignored and the text fields keep their
@@ -159,7 +159,7 @@ public class ScreenFader : MonoBehaviour, IPointerClickHandler {
 	/// Notifies the BlockLogic to cache new level state by calling method inside it
 	/// </summary>
 	public static void NotifyBlockLogic () {
-		if (loadLevelTarget == ScreenFader.Scene.GameLevelScene && GameFramework.currentMode == GameMode.SinglePlayer) {
+		if (loadLevelTarget == ScreenFader.Scene.GameLevelScene && GameFramework.currentMode == GameFramework.ModeType.SinglePlayer) {
 			GameObject bl = GameObject.Find("BlockLogic");
 			if (bl) {
 				bl.GetComponent<BlockLogic>().DumpCurrentBlockCache();

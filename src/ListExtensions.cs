@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+
+public static class ListExtensions {
+	/// <summary>
+	/// Puts the list in a random order in place (Fisher-Yates).
+	/// </summary>
+	public static void Shuffle<T> (this List<T> list) {
+		for (int i = list.Count - 1; i > 0; i--) {
+			int j = UnityEngine.Random.Range (0, i + 1);
+			T tmp = list[i];
+			list[i] = list[j];
+			list[j] = tmp;
+		}
+	}
+}
