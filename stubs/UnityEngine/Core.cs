@@ -73,16 +73,17 @@ namespace UnityEngine {
 		}
 
 		public bool activeSelf { get { return active; } }
-		public bool activeInHierarchy {
-			get { return !destroyed && !isPrefab && active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
+		public bool activeInHierarchy { get { return !isPrefab && activeInTree; } }
+		/// <summary>Active with all its parents, prefabs included (component searches look at prefabs too).</summary>
+		internal bool activeInTree {
+			get { return !destroyed && active && (transform.parent == null || transform.parent.gameObject.activeInTree); }
 		}
 
 		public void SetActive(bool value) {
 			if (active == value) return;
-			bool was = activeInHierarchy;
+			HashSet<GameObject> before = Engine.ActiveNow(this);
 			active = value;
-			if (was && !activeInHierarchy) Engine.Deactivated(this);
-			else if (!was && activeInHierarchy) Engine.Activated(this);
+			Engine.ActiveChanged(this, before);
 		}
 
 		internal Component Attach(Component c) {
@@ -140,19 +141,19 @@ namespace UnityEngine {
 		public T GetComponent<T>() where T : class { return gameObject.GetComponent<T>(); }
 		public T GetComponentInChildren<T>() where T : class {
 			foreach (Transform t in Engine.Descendants(transform)) {
-				if (!t.gameObject.activeInHierarchy) continue;
+				if (!t.gameObject.activeInTree) continue;
 				T c = t.gameObject.GetComponent<T>();
 				if (c != null) return c;
 			}
 			return null;
 		}
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) where T : class {
-			return Engine.Descendants(transform).Where(t => includeInactive || t.gameObject.activeInHierarchy)
+			return Engine.Descendants(transform).Where(t => includeInactive || t.gameObject.activeInTree)
 				.SelectMany(t => t.gameObject.GetComponents<T>()).ToArray();
 		}
 		public T GetComponentInParent<T>() where T : class {
 			for (Transform t = transform; t != null; t = t.parent) {
-				T c = t.gameObject.activeInHierarchy ? t.gameObject.GetComponent<T>() : null;
+				T c = t.gameObject.activeInTree ? t.gameObject.GetComponent<T>() : null;
 				if (c != null) return c;
 			}
 			return null;
@@ -216,7 +217,7 @@ namespace UnityEngine {
 
 		public void SetParent(Transform p) { SetParent(p, true); }
 		public void SetParent(Transform p, bool worldPositionStays) {
-			bool wasActive = gameObject.activeInHierarchy;
+			HashSet<GameObject> before = Engine.ActiveNow(gameObject);
 			Vector3 pos = position, scale = lossyScale;
 			Quaternion rot = rotation;
 			if (parentT != null) parentT.children.Remove(this);
@@ -228,8 +229,7 @@ namespace UnityEngine {
 				Vector3 ps = p == null ? Vector3.one : p.lossyScale;
 				localScale = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
 			}
-			if (wasActive && !gameObject.activeInHierarchy) Engine.Deactivated(gameObject);
-			else if (!wasActive && gameObject.activeInHierarchy) Engine.Activated(gameObject);
+			Engine.ActiveChanged(gameObject, before);
 		}
 		public void SetAsLastSibling() {
 			if (parentT != null) { parentT.children.Remove(this); parentT.children.Add(this); }

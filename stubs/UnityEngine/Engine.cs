@@ -99,21 +99,29 @@ namespace UnityEngine {
 			if (mb.enabled && mb.gameObject.activeInHierarchy && !mb.destroyed) Call(mb, "OnEnable");
 		}
 
-		internal static void Activated(GameObject go) {
-			foreach (Transform t in Descendants(go.transform).ToArray())
-				if (t.gameObject.activeInHierarchy)
-					foreach (Component c in t.gameObject.components.ToArray())
-						if (c is MonoBehaviour && ((MonoBehaviour)c).enabled && t.gameObject.activeInHierarchy) Wake(c);
+		internal static HashSet<GameObject> ActiveNow(GameObject go) {
+			return new HashSet<GameObject>(Descendants(go.transform).Select(t => t.gameObject).Where(g => g.activeInHierarchy));
 		}
 
-		internal static void Deactivated(GameObject go) {
-			foreach (Transform t in Descendants(go.transform).ToArray())
-				foreach (Component c in t.gameObject.components.ToArray()) {
-					MonoBehaviour mb = c as MonoBehaviour;
-					if (mb == null) continue;
-					foreach (Coroutine co in coroutines) if (co.owner == mb) co.done = true;
-					if (mb.awoken && mb.enabled && t.gameObject.active) Call(mb, "OnDisable");
-				}
+		/// <summary>OnEnable (Awake first) or OnDisable for whatever changed state under go.</summary>
+		internal static void ActiveChanged(GameObject go, HashSet<GameObject> before) {
+			foreach (Transform t in Descendants(go.transform).ToArray()) {
+				GameObject g = t.gameObject;
+				bool was = before.Contains(g);
+				if (was && !g.activeInHierarchy) Disable(g);
+				else if (!was && g.activeInHierarchy)
+					foreach (Component c in g.components.ToArray())
+						if (c is MonoBehaviour && ((MonoBehaviour)c).enabled && g.activeInHierarchy) Wake(c);
+			}
+		}
+
+		static void Disable(GameObject g) {
+			foreach (Component c in g.components.ToArray()) {
+				MonoBehaviour mb = c as MonoBehaviour;
+				if (mb == null) continue;
+				foreach (Coroutine co in coroutines) if (co.owner == mb) co.done = true;
+				if (mb.awoken && mb.enabled) Call(mb, "OnDisable");
+			}
 		}
 
 		internal static void ScheduleDestroy(Object obj) { if (!toDestroy.Contains(obj)) toDestroy.Add(obj); }
@@ -132,7 +140,8 @@ namespace UnityEngine {
 				c.destroyed = true;
 				return;
 			}
-			if (go.activeInHierarchy) Deactivated(go);
+			foreach (Transform t in Descendants(go.transform).ToArray())
+				if (t.gameObject.activeInHierarchy) Disable(t.gameObject);
 			foreach (Transform t in Descendants(go.transform).Reverse().ToArray()) {
 				foreach (Component c in t.gameObject.components.ToArray()) {
 					if (c is MonoBehaviour && ((MonoBehaviour)c).awoken) Call(c, "OnDestroy");
@@ -202,7 +211,7 @@ namespace UnityEngine {
 			foreach (KeyValuePair<Object, Object> pair in map.ToArray())
 				if (pair.Value is Component && !(pair.Value is Transform)) CopyFields((Component)pair.Key, (Component)pair.Value, map);
 			if (place != null) place(copy.transform);
-			if (copy.activeInHierarchy) Activated(copy);
+			ActiveChanged(copy, new HashSet<GameObject>());
 			return map[original];
 		}
 
