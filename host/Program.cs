@@ -46,6 +46,7 @@ static class Program {
 			} catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException) {
 				Console.WriteLine("Usage: see README (" + e.Message + ")");
 			}
+			Console.WriteLine();
 		}
 		Engine.Shutdown();
 		if (Engine.quitRequested) Console.WriteLine("The game quit.");

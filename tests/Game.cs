@@ -1,0 +1,65 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using System.Text.RegularExpressions;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// A fresh run of the game: the host program in its own process with its own data folder, driven
+/// by typed commands. Each command's output ends with a blank line.
+/// </summary>
+sealed class Game : IDisposable {
+	readonly Process process;
+	public readonly string data;
+	public readonly StringBuilder all = new StringBuilder();
+
+	public Game(string data = null, string lang = "en_US.UTF-8") {
+		this.data = data ?? Directory.CreateTempSubdirectory("game").FullName;
+		var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
+		start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Host.dll"));
+		start.ArgumentList.Add("--data");
+		start.ArgumentList.Add(this.data);
+		start.Environment["LANG"] = lang;
+		process = Process.Start(start);
+	}
+
+	/// <summary>Runs one command and returns what it printed.</summary>
+	public string Do(string command) {
+		process.StandardInput.WriteLine(command);
+		process.StandardInput.Flush();
+		var output = new StringBuilder();
+		string line;
+		while ((line = process.StandardOutput.ReadLine()) != null && line != "") output.AppendLine(line);
+		all.Append(output);
+		return output.ToString();
+	}
+
+	/// <summary>Ends the input and returns what the program printed until it stopped.</summary>
+	public string End() {
+		process.StandardInput.Close();
+		string rest = process.StandardOutput.ReadToEnd();
+		process.WaitForExit();
+		all.Append(rest);
+		return rest;
+	}
+
+	/// <summary>From the start to the menu scene, its fade-in done.</summary>
+	public Game ToMenu() {
+		Do("wait 6");
+		return this;
+	}
+
+	/// <summary>"X Y" of the first line of a show that starts with what and gives a place: "... at (X, Y)".</summary>
+	public static string At(string shown, string what) {
+		Match m = Regex.Match(shown, "(?m)^" + Regex.Escape(what) + @"[^\n]*? at \((-?\d+), (-?\d+)\)");
+		Assert.True(m.Success, what + " is not on the screen:\n" + shown);
+		return m.Groups[1].Value + " " + m.Groups[2].Value;
+	}
+
+	public void Dispose() {
+		if (!process.HasExited) End();
+	}
+}
