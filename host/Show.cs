@@ -19,7 +19,8 @@ static class Show {
 		o.Add("input lock: " + (InputSupervisor_v2.globalLock ? "on" : "off") + "; banner: " + (banner != null && banner.shown ? "shown" : "hidden")
 			+ "; quality: " + QualitySettings.GetQualityLevel());
 		AudioSource music = MusicManager.masterAudio;
-		if (music != null) o.Add("music: " + (music.mute ? "muted" : music.isPlaying ? "playing " + music.clip.name : "silent"));
+		if (music != null) o.Add(string.Format(CultureInfo.InvariantCulture, "music: {0}; taps played: {1}", music.mute ? "muted" : music.isPlaying
+			? string.Format(CultureInfo.InvariantCulture, "playing {0} at {1:0.0} s of {2:0} s, volume {3:0.00}", music.clip.name, music.time, music.clip.length, music.volume) : "silent", music.oneShots));
 		GameObject camGo = GameObject.FindGameObjectWithTag("MainCamera") ?? GameObject.FindGameObjectWithTag("TargetMainCamera");
 		Camera cam = camGo != null ? camGo.GetComponent<Camera>() : null;
 		foreach (GameObject root in Engine.live.Where(g => g.transform.parent == null).ToArray())
