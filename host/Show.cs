@@ -41,7 +41,7 @@ static class Show {
 		GUIText guiText = go.GetComponent<GUIText>();
 		if (guiText != null && guiText.text != "") o.Add("text " + name + ": " + Clean(guiText.text));
 		Button button = go.GetComponent<Button>();
-		if (button != null) o.Add("button " + name + (Interactable(go) ? "" : " (disabled)"));
+		if (button != null) o.Add("button " + name + (Interactable(go) ? button.colors.normalColor.a < 1f ? " (looks disabled)" : "" : " (disabled)"));
 		Toggle toggle = go.GetComponent<Toggle>();
 		if (toggle != null) o.Add("toggle " + name + ": " + (toggle.isOn ? "on" : "off") + (Interactable(go) ? "" : " (disabled)"));
 		Image image = go.GetComponent<Image>();
@@ -73,6 +73,13 @@ static class Show {
 		if (name == "LoginPanel")
 			o.Add("login panel " + (go.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).nameHash == Animator.StringToHash("Base Layer.Shown") ? "shown" : "hidden"));
 		if (name == "RotationArrow" && cam != null) o.Add("rotation arrow at " + P(cam.WorldToScreenPoint(go.transform.position)));
+		BlockDataHolder outline = name == "PatternPlaceholder" ? go.GetComponent<BlockDataHolder>() : null;
+		if (outline != null && cam != null)
+			o.Add("pattern: " + string.Join(" ", outline.data.Where(v => !v.middlePointRef.HasValue).Select(v => P(cam.WorldToScreenPoint(go.transform.TransformPoint(v.localPosition))))));
+		BGLevelsController bg = go.GetComponent<BGLevelsController>();
+		if (bg != null && go.transform.childCount > 0)
+			o.Add(string.Format(CultureInfo.InvariantCulture, "background level: blocks {0}, alpha {1:0.00}",
+				string.Join(" ", go.transform.GetComponentsInChildren<MeshFilter>().Select(m => m.mesh != null ? m.mesh.name : "-")), bg.menuBlockMat.color.a));
 		BlockPicker picker = go.GetComponent<BlockPicker>();
 		if (picker != null) {
 			bool shown = go.GetComponent<CanvasGroup>().alpha > 0f;

@@ -16,12 +16,13 @@ sealed class Game : IDisposable {
 	public readonly string data;
 	public readonly StringBuilder all = new StringBuilder();
 
-	public Game(string data = null, string lang = "en_US.UTF-8") {
+	public Game(string data = null, string lang = "en_US.UTF-8", params string[] args) {
 		this.data = data ?? Directory.CreateTempSubdirectory("game").FullName;
 		var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
 		start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Host.dll"));
 		start.ArgumentList.Add("--data");
 		start.ArgumentList.Add(this.data);
+		foreach (string arg in args) start.ArgumentList.Add(arg);
 		start.Environment["LANG"] = lang;
 		process = Process.Start(start);
 	}
@@ -44,6 +45,14 @@ sealed class Game : IDisposable {
 		process.WaitForExit();
 		all.Append(rest);
 		return rest;
+	}
+
+	/// <summary>A data folder past the first start, holding a save made of the given set progress JSON.</summary>
+	public static string WithSave(string setProgress) {
+		string dir = Directory.CreateTempSubdirectory("game").FullName;
+		string save = Dump.CompressOut("{\"setProgress\":" + setProgress + ",\"tutorialHidden\":{},\"version\":1}");
+		File.WriteAllText(Path.Combine(dir, "prefs.txt"), "first_run\t0\nprofile_0\t" + Uri.EscapeDataString(save) + "\n");
+		return dir;
 	}
 
 	/// <summary>From the start to the menu scene, its fade-in done.</summary>
