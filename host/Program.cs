@@ -26,6 +26,7 @@ static class Program {
 				string[] wh = args[++i].Split('x');
 				width = int.Parse(wh[0]); height = int.Parse(wh[1]);
 			} else if (args[i] == "--dpi") dpi = float.Parse(args[++i], inv);
+			else if (args[i] == "--fail") Fail(("fail " + args[++i]).Split(' '));
 			else input = new StreamReader(args[i]);
 		}
 		Directory.CreateDirectory(data);
@@ -71,6 +72,7 @@ static class Program {
 		case "key": Input.keysDown.Add(KeyCode.Escape); Frames(Engine.frameTime); break;
 		case "pause": Engine.Pause(true); break;
 		case "resume": Engine.Pause(false); break;
+		case "fail": Fail(c); return;
 		default: Console.WriteLine("Unknown command: " + c[0]); return;
 		}
 		Frames(1f);
@@ -124,6 +126,13 @@ static class Program {
 		fingerDown = trayPick = true;
 		phase = TouchPhase.Moved;
 		picker.OnPointerDrag(new PointerEventData(EventSystem.current) { position = finger });
+	}
+
+	/// <summary>Failure paths of the stand-ins: sign-in fails (or "signin off"), the next ad load fails with a message, Java is unreachable.</summary>
+	static void Fail(string[] c) {
+		if (c[1] == "signin") GooglePlayGames.PlayGamesPlatform.signInFails = c.Length < 3 || c[2] != "off";
+		else if (c[1] == "ad") GoogleMobileAds.Android.AndroidBannerClient.failures.Enqueue(string.Join(" ", c.Skip(2)));
+		else if (c[1] == "java") AndroidJavaObject.unavailable = true;
 	}
 
 	static GameObject Find(string name) {

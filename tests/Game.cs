@@ -24,6 +24,7 @@ sealed class Game : IDisposable {
 		start.ArgumentList.Add(this.data);
 		foreach (string arg in args) start.ArgumentList.Add(arg);
 		start.Environment["LANG"] = lang;
+		start.Environment["USER"] = "tester";
 		process = Process.Start(start);
 	}
 

@@ -14,10 +14,13 @@ public class AndroidJavaObject : IDisposable {
 	internal static readonly Dictionary<string, Dictionary<string, object>> fields = new();
 	internal static readonly List<string> calls = new();
 	internal readonly string className;
+	/// <summary>Set by a test or the host: the Java side cannot be reached, so calls throw.</summary>
+	internal static bool unavailable;
 
 	internal AndroidJavaObject(string className) { this.className = className; }
 
 	public void CallStatic(string methodName, params object[] args) {
+		if (unavailable) throw new Exception("java.lang.ClassNotFoundException: " + className);
 		string call = className + ".CallStatic " + methodName + "(" + string.Join(", ", (args ?? new object[0]).Select(a => a == null ? "null" : a.ToString())) + ")";
 		calls.Add(call);
 		Debug.Log("[java] " + call);
