@@ -2,6 +2,7 @@ using UnityEngine;
 using System.IO;
 using System;
 using System.Text;
+using System.Collections.Generic;
 
 /// <summary>
 /// Helpers that gzip with SharpZipLib and wrap the result in base64 strings for level and cache
@@ -54,6 +55,38 @@ public class Dump : MonoBehaviour {
     /// </summary>
     public static string CompressOut(string clearText) {
         return Convert.ToBase64String(CompressOutByte(Encoding.UTF8.GetBytes(clearText)));
+    }
+
+    /// <summary>
+    /// The editor's dump button: writes the board as the developer level file. Blocks are saved as
+    /// in DumpCurrentBlockCache; the pattern's vertices and middle points come from the blocks' own
+    /// vertex data and markers.
+    /// </summary>
+    public void DumpLevel() {
+        Transform board = GameObject.Find("BlockLogic").transform;
+        BlockJSON level = new BlockJSON();
+        level.blocks = new List<TransformJSON>();
+        level.data = new List<VertexModelJSON>();
+        level.middlePoints = new List<TransformJSON>();
+        level.version = 1;
+        foreach (Transform block in board) {
+            if (block.gameObject.layer != 0) {
+                continue;
+            }
+            level.blocks.Add(new TransformJSON(block, board, block.name));
+            Transform flat = block.GetChild(0);
+            foreach (VertexModel vertex in flat.GetComponent<BlockDataHolder>().data) {
+                VertexModelJSON vertexJson = new VertexModelJSON(new VertexModel(board.InverseTransformPoint(flat.TransformPoint(vertex.localPosition)), null));
+                if (vertex.middlePointRef.HasValue) {
+                    vertexJson.middlePointRef = level.middlePoints.Count;
+                    level.middlePoints.Add(new TransformJSON(flat.GetChild(vertex.middlePointRef.Value), board, level.middlePoints.Count.ToString()));
+                }
+                level.data.Add(vertexJson);
+            }
+        }
+        string path = Application.persistentDataPath + "/DEV/" + GameFramework.lastSet.Value + "/";
+        Directory.CreateDirectory(path);
+        File.WriteAllText(path + GameFramework.lastLevel.Value + ".json", CompressOut(MetadataDB.jsonWriter.Write(level)));
     }
 
 }

@@ -56,6 +56,11 @@ public class GameFramework : MonoBehaviour {
         if (levelData != null) {
             jsonString = levelData.text;
         }
+        // Dev levels are the developer menu's copies, in the same encoding, under the data folder.
+        string devPath = Application.persistentDataPath + "/DEV/" + lastSet.Value + "/" + lastLevel.Value + ".json";
+        if (levelLocation == LevelLocation.Dev) {
+            jsonString = System.IO.File.Exists(devPath) ? System.IO.File.ReadAllText(devPath) : string.Empty;
+        }
 
         if (string.IsNullOrEmpty(jsonString)) {
             Debug.LogError("JSON content is null or empty. Going back to main menu.");

@@ -404,6 +404,16 @@ public class MenuLevelManager : MenuManagers
                     GameFramework.levelLocation = GameFramework.LevelLocation.Default;
                     ScreenFader.instance.EndSceneTrigger(ScreenFader.Scene.GameLevelScene);
                 }
+                else if (GameFramework.lastSet != null && GameFramework.lastLevel != null)
+                {
+                    // A long press on an unlocked level opens the developer menu, as the
+                    // persistent GUI opens its dialogs.
+                    InputSupervisor_v2.globalLock = true;
+                    RectTransform rtt = Instantiate(devMenu) as RectTransform;
+                    rtt.SetParent(GameObject.FindGameObjectWithTag("PersistentGUI").GetComponent<RectTransform>(), false);
+                    rtt.SetAsLastSibling();
+                    MusicManager.PlayTap();
+                }
                 else
                 {
                     GameFramework.lastLevel = null;
