@@ -406,12 +406,10 @@ public class MenuLevelManager : MenuManagers
                 }
                 else if (GameFramework.lastSet != null && GameFramework.lastLevel != null)
                 {
-                    // A long press on an unlocked level opens the developer menu, as the
-                    // persistent GUI opens its dialogs.
+                    // A long press on an unlocked level opens the developer menu under the input
+                    // lock, as the persistent GUI opens its dialogs; it belongs to this scene.
                     InputSupervisor_v2.globalLock = true;
-                    RectTransform rtt = Instantiate(devMenu) as RectTransform;
-                    rtt.SetParent(GameObject.FindGameObjectWithTag("PersistentGUI").GetComponent<RectTransform>(), false);
-                    rtt.SetAsLastSibling();
+                    Instantiate(devMenu);
                     MusicManager.PlayTap();
                 }
                 else
