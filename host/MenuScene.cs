@@ -163,11 +163,13 @@ static partial class Scenes {
 			GameObject go;
 			RectTransform rt = Dialog("DevMenu", out go);
 			DevMenu dev = go.AddComponent<DevMenu>();
-			dev.dialogueCG = go.GetComponent<CanvasGroup>();
-			dev.editCreate = Label("EditCreateText", Btn("EditCreate", rt, () => dev.OnButtonHit(0), 0.3f, 0.7f, 0.7f, 0.8f).transform);
-			dev.devPlay = Btn("PlayDev", rt, () => dev.OnButtonHit(1), 0.3f, 0.55f, 0.7f, 0.65f);
-			dev.devDelete = Btn("Delete", rt, () => dev.OnButtonHit(2), 0.3f, 0.4f, 0.7f, 0.5f);
-			dev.builtPlay = Btn("PlayBuilt", rt, () => dev.OnButtonHit(3), 0.3f, 0.25f, 0.7f, 0.35f);
+			// The choices have their own group, so the warning beside them stays usable.
+			Transform choices = Ui("Choices", rt).transform;
+			dev.dialogueCG = choices.gameObject.AddComponent<CanvasGroup>();
+			dev.editCreate = Label("EditCreateText", Btn("EditCreate", choices, () => dev.OnButtonHit(0), 0.3f, 0.7f, 0.7f, 0.8f).transform);
+			dev.devPlay = Btn("PlayDev", choices, () => dev.OnButtonHit(1), 0.3f, 0.55f, 0.7f, 0.65f);
+			dev.devDelete = Btn("Delete", choices, () => dev.OnButtonHit(2), 0.3f, 0.4f, 0.7f, 0.5f);
+			dev.builtPlay = Btn("PlayBuilt", choices, () => dev.OnButtonHit(3), 0.3f, 0.25f, 0.7f, 0.35f);
 			dev.devPlay.interactable = dev.devDelete.interactable = false;
 			Label("PlayDevText", dev.devPlay.transform, "Play dev");
 			Label("DeleteText", dev.devDelete.transform, "Delete");

@@ -14,7 +14,7 @@ public class PlayLevelTests {
 	const float held = 5f - 0.1250517f; // depth of a held block; placed blocks and the pattern lie at 5
 
 	/// <summary>From the start into a level of a set, its intro shown (not yet tapped).</summary>
-	static Game Reach(Game g, int set = 0, int level = 0) {
+	internal static Game Reach(Game g, int set = 0, int level = 0) {
 		g.ToMenu().Do("press Singleplayer");
 		g.Do("wait 2");
 		g.Do("tap " + Game.At(g.Do("show"), "slot " + set));
@@ -25,7 +25,7 @@ public class PlayLevelTests {
 	}
 
 	/// <summary>Past the intro, and past the tutorial if it opens.</summary>
-	static Game Play(Game g, int set = 0, int level = 0) {
+	internal static Game Play(Game g, int set = 0, int level = 0) {
 		Reach(g, set, level).Do("click ScreenFader");
 		g.Do("wait 2");
 		if (g.Do("show").Contains("dialog Tutorial")) {
@@ -36,7 +36,7 @@ public class PlayLevelTests {
 	}
 
 	/// <summary>Screen pixels "X Y" of the board point (x, y) at the given depth (fov 60, 1280x720).</summary>
-	static string Px(float x, float y, float depth = held) {
+	internal static string Px(float x, float y, float depth = held) {
 		float h = depth * MathF.Tan(MathF.PI / 6f);
 		return P(640f + x / (h * 16f / 9f) * 640f, 360f + y / h * 360f);
 	}
@@ -60,10 +60,10 @@ public class PlayLevelTests {
 		Assert.True(Math.Abs(got[0] - want[0]) <= 2 && Math.Abs(got[1] - want[1]) <= 2, block + " is not at " + Px(x, y, 5f) + ":\n" + shown);
 	}
 
-	static string[] Tray(string shown) { return Regex.Match(shown, "tray: ([^;\n]*)").Groups[1].Value.Split(", "); }
+	internal static string[] Tray(string shown) { return Regex.Match(shown, "tray: ([^;\n]*)").Groups[1].Value.Split(", "); }
 
 	/// <summary>The named block out of the tray to the board point, let go (held, with its arrow), then placed with a quick tap.</summary>
-	static string Place(Game g, string name, float x, float y, bool flip = false) {
+	internal static string Place(Game g, string name, float x, float y, bool flip = false) {
 		Current(g, name);
 		g.Do("pick " + Px(x, y));
 		g.Do("release");
@@ -79,18 +79,18 @@ public class PlayLevelTests {
 		for (int i = 0; i < 5 && Tray(g.Do("show"))[1] != name; i++) g.Do("press Next");
 	}
 
-	static List<TransformJSON> Blocks(int set, int level) {
+	internal static List<TransformJSON> Blocks(int set, int level) {
 		string text = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Assets", "Resources", "LevelData", set.ToString(), level + ".txt"));
 		return new JsonReader().Read<BlockJSON>(Dump.CompressIn(text)).blocks;
 	}
 
-	static string Solve(Game g, int set, int level) {
+	internal static string Solve(Game g, int set, int level) {
 		string shown = null;
 		foreach (TransformJSON b in Blocks(set, level)) shown = Place(g, b.name, b.x, b.y, b.getRotation().eulerAngles.y > 179f);
 		return shown;
 	}
 
-	static string Save(Game g) {
+	internal static string Save(Game g) {
 		string line = File.ReadAllLines(Path.Combine(g.data, "prefs.txt")).First(l => l.StartsWith("profile_0\t"));
 		return Dump.CompressIn(Uri.UnescapeDataString(line.Substring(10)));
 	}
