@@ -35,7 +35,8 @@ static class Show {
 			if (go.GetComponent<MusicManager>() == null && go.GetComponent<NotificationObject>() == null && name != "Intro" && name != "MusicOverlay")
 				o.Add("dialog " + name);
 		}
-		if (go.GetComponent<NotificationObject>() != null) o.Add("notification " + name);
+		if (go.GetComponent<NotificationObject>() != null)
+			o.Add("notification " + name + (go.transform.GetChild(0).GetComponent<Image>().color == NotificationCenter.notificationWarning ? " (warning)" : ""));
 		Text text = go.GetComponent<Text>();
 		if (text != null && text.enabled && text.text != "") o.Add("text " + name + ": " + Clean(text.text));
 		GUIText guiText = go.GetComponent<GUIText>();

@@ -154,6 +154,28 @@ public class PersistentGUITests {
 	}
 
 	[Fact]
+	public void WarningsAreMarkedAndNormalOnesAreDroppedWhileHelpIsHidden () {
+		const string three = "{\"0\":{\"lastTrackedLevel\":2,\"skipped\":[0,1,2],\"everSkipped\":true}}";
+		using (var game = PlayLevelTests.Play (new Game (Game.WithSave (three)), 0, 3)) {
+			game.Do ("press SkipButton");
+			string warned = game.Do ("show");
+			Assert.Contains ("notification NotificationOverlay (warning)", warned);
+			Assert.Contains ("text IconText: !", warned);
+		}
+		string data = Game.WithSave (three);
+		File.AppendAllText (Path.Combine (data, "prefs.txt"), "help_hidden\t1\n");
+		using (var game = PlayLevelTests.Play (new Game (data), 0, 3)) {
+			game.Do ("press SkipButton");
+			Assert.DoesNotContain ("notification", game.Do ("show"));
+			game.Do ("press OptionsButton");
+			game.Do ("press Help");
+			game.Do ("key escape");
+			game.Do ("press SkipButton");
+			Assert.Contains ("notification NotificationOverlay (warning)", game.Do ("show"));
+		}
+	}
+
+	[Fact]
 	public void CreditsLinkOpensTheAddress () {
 		using (var game = new Game ().ToMenu ()) {
 			game.Do ("press Credits");

@@ -81,16 +81,21 @@ public class ServicesTests {
 	}
 
 	[Fact]
-	public void QueuedAchievementsAreReportedOnceSignedInAndListed () {
+	public void AQueuedAchievementKeepsItsFirstProgressAndIsReportedOnceSignedIn () {
 		string data = Game.WithSave ("{}");
-		File.AppendAllText (Path.Combine (data, "prefs.txt"), "achievements_queue\t" + Uri.EscapeDataString ("{\"ACHIEVEMENT_ID_2\":100,\"ACHIEVEMENT_ID_4\":50}") + "\n");
-		using (var game = new Game (data)) {
-			game.ToMenu ().Do ("press OptionsButton");
+		File.AppendAllText (Path.Combine (data, "prefs.txt"), "achievements_queue\t" + Uri.EscapeDataString ("{\"ACHIEVEMENT_ID_4\":50,\"ACHIEVEMENT_ID_2\":50}") + "\n");
+		using (var game = PlayLevelTests.Play (new Game (data))) {
+			PlayLevelTests.Solve (game, 0, 0);
+			game.Do ("wait 3");
+			Assert.Contains ("{\"ACHIEVEMENT_ID_4\":50.0,\"ACHIEVEMENT_ID_2\":50.0}", Uri.UnescapeDataString (File.ReadAllText (Path.Combine (data, "prefs.txt"))));
+			game.Do ("click ScreenFader");
+			game.Do ("wait 2");
+			game.Do ("press OptionsButton");
 			Assert.Contains ("button Achievements (disabled)", game.Do ("show"));
 			game.Do ("press SignIn");
 			game.Do ("wait 2");
 			string listed = game.Do ("press Achievements");
-			Assert.Contains ("Achievement ACHIEVEMENT_ID_2: 100%", listed);
+			Assert.Contains ("Achievement ACHIEVEMENT_ID_2: 50%", listed);
 			Assert.Contains ("Achievement ACHIEVEMENT_ID_4: 50%", listed);
 		}
 		Assert.DoesNotContain ("achievements_queue", File.ReadAllText (Path.Combine (data, "prefs.txt")));
@@ -115,6 +120,34 @@ public class ServicesTests {
 		string cloud = Path.Combine (data, "gpg", "tester", "saves", "master_data.bin");
 		Assert.Equal (4, new JsonReader ().Read<SaveJSON> (Encoding.UTF8.GetString (Dump.CompressInByte (File.ReadAllBytes (cloud)))).setProgress["0"].lastTrackedLevel);
 		Assert.True (long.Parse (File.ReadAllText (cloud + ".time")) > 1000);
+	}
+
+	[Fact]
+	public void ALaterSaveCommitsAtOnceUnlessTheCloudCopyIsNewerThenMergesFirst () {
+		string data = Game.WithSave ("{}");
+		using (var game = PlayLevelTests.Play (new Game (data))) {
+			SignInFromOptionsInLevel (game);
+			string cloud = Path.Combine (data, "gpg", "tester", "saves", "master_data.bin");
+			game.Do ("press SkipButton");
+			game.Do ("wait 3");
+			Assert.Contains ("\"skipped\":[0]", Encoding.UTF8.GetString (Dump.CompressInByte (File.ReadAllBytes (cloud))));
+			Cloud (data, Save ("{\"1\":{\"lastTrackedLevel\":2}}"), "master_data", long.Parse (File.ReadAllText (cloud + ".time")) + 1);
+			game.Do ("click ScreenFader");
+			game.Do ("wait 2");
+			game.Do ("press SkipButton");
+			game.Do ("wait 3");
+			SaveJSON merged = new JsonReader ().Read<SaveJSON> (Encoding.UTF8.GetString (Dump.CompressInByte (File.ReadAllBytes (cloud))));
+			Assert.Equal (2, merged.setProgress["1"].lastTrackedLevel);
+			Assert.Equal (new[] { 0, 1 }, merged.setProgress["0"].skipped);
+			Assert.Equal (2, Local (data).setProgress["1"].lastTrackedLevel);
+		}
+	}
+
+	static void SignInFromOptionsInLevel (Game game) {
+		game.Do ("press OptionsButton");
+		game.Do ("press SignIn");
+		game.Do ("wait 2");
+		game.Do ("key escape");
 	}
 
 	[Fact]
