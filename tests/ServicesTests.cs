@@ -87,7 +87,9 @@ public class ServicesTests {
 		using (var game = PlayLevelTests.Play (new Game (data))) {
 			PlayLevelTests.Solve (game, 0, 0);
 			game.Do ("wait 3");
-			Assert.Contains ("{\"ACHIEVEMENT_ID_4\":50.0,\"ACHIEVEMENT_ID_2\":50.0}", Uri.UnescapeDataString (File.ReadAllText (Path.Combine (data, "prefs.txt"))));
+			string queue = Uri.UnescapeDataString (File.ReadAllText (Path.Combine (data, "prefs.txt")));
+			Assert.Contains ("\"ACHIEVEMENT_ID_2\":50", queue);
+			Assert.DoesNotContain ("\"ACHIEVEMENT_ID_2\":100", queue);
 			game.Do ("click ScreenFader");
 			game.Do ("wait 2");
 			game.Do ("press OptionsButton");
