@@ -218,6 +218,8 @@ public class ServicesTests {
 			Assert.Contains ("SendScreen", game.Do ("pause"));
 			Assert.DoesNotContain ("SendScreen", game.Do ("wait 100"));
 			Assert.Contains ("SendScreen", game.Do ("wait 1400"));
+			game.Do ("press ExitButton");
+			Assert.Contains ("SendScreen", game.Do ("press Yes") + game.End ());
 		}
 		using (var game = new Game ()) {
 			game.Do ("fail java");
