@@ -122,6 +122,8 @@ public class PersistentGUITests {
 			string track = Regex.Match (playing, "music: playing ([A-Za-z ]+) at").Groups[1].Value;
 			Assert.Contains ("text TrackName: " + track, playing);
 			Assert.Contains ("image MuteButton: mute", playing);
+			game.Do ("wait 125");
+			Assert.Matches ("music: playing (?!" + track + " )[A-Za-z ]+ at", game.Do ("show"));
 			game.Do ("press MuteButton");
 			string muted = game.Do ("show");
 			Assert.Contains ("music: muted; taps played: 0", muted);
