@@ -156,7 +156,7 @@ static class Program {
 		GameObject go = Find(name);
 		if (go == null) return;
 		Rect r = go.transform is RectTransform rt ? rt.screenRect : new Rect(0, 0, Screen.width, Screen.height);
-		var data = new PointerEventData(EventSystem.current) { position = new Vector2(r.x + r.width / 2f, r.y + r.height / 2f) };
+		var data = new PointerEventData(EventSystem.current) { position = r.center };
 		IPointerClickHandler[] handlers = go.GetComponents<IPointerClickHandler>();
 		if (handlers.Length == 0) Console.WriteLine(name + " takes no clicks.");
 		foreach (IPointerClickHandler h in handlers) h.OnPointerClick(data);

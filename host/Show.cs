@@ -50,7 +50,7 @@ static class Show {
 		GUITexture arrow = go.GetComponent<GUITexture>();
 		if (arrow != null && go.GetComponent<ArrowLogic>() != null) {
 			Rect r = arrow.GetScreenRect();
-			o.Add(string.Format(CultureInfo.InvariantCulture, "arrow {0} at {1} alpha {2:0.00}", name, P(new Vector3(r.x + r.width / 2f, r.y + r.height / 2f)), arrow.color.a));
+			o.Add(string.Format(CultureInfo.InvariantCulture, "arrow {0} at {1} alpha {2:0.00}", name, P(r.center), arrow.color.a));
 		}
 		Transform parent = go.transform.parent;
 		bool shownScreen = parent != null && parent.parent != null && (parent.parent.name == "SetManager" ? MenuFramework.activeScreen == MenuFramework.ManagerType.setManager

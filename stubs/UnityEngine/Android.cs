@@ -12,7 +12,6 @@ public class MissingReferenceException : Exception {
 
 public class AndroidJavaObject : IDisposable {
 	internal static readonly Dictionary<string, Dictionary<string, object>> fields = new();
-	internal static readonly List<string> calls = new();
 	internal readonly string className;
 	/// <summary>Set by a test or the host: the Java side cannot be reached, so calls throw.</summary>
 	internal static bool unavailable;
@@ -22,7 +21,6 @@ public class AndroidJavaObject : IDisposable {
 	public void CallStatic(string methodName, params object[] args) {
 		if (unavailable) throw new Exception("java.lang.ClassNotFoundException: " + className);
 		string call = className + ".CallStatic " + methodName + "(" + string.Join(", ", (args ?? new object[0]).Select(a => a == null ? "null" : a.ToString())) + ")";
-		calls.Add(call);
 		Debug.Log("[java] " + call);
 	}
 

@@ -14,12 +14,11 @@ public class AudioSource : Behaviour, IEngineTick {
 	public float volume = 1f;
 	public bool isPlaying { get; private set; }
 	public float time;
-	internal string lastOneShot; // name of the last clip given to PlayOneShot, for the host
-	internal int oneShots;
+	internal int oneShots; // how many one-shot sounds were played, for the host
 
 	public void Play() { time = 0f; isPlaying = clip != null; }
 	public void Stop() { time = 0f; isPlaying = false; }
-	public void PlayOneShot(AudioClip clip) { lastOneShot = clip?.name; oneShots++; }
+	public void PlayOneShot(AudioClip clip) { oneShots++; }
 
 	void IEngineTick.EngineTick(float deltaTime) {
 		if (!isPlaying) return;

@@ -228,22 +228,20 @@ public static class Physics {
 	static float SegSeg(Vector3 p1, Vector3 q1, Vector3 p2, Vector3 q2, out Vector3 x, out Vector3 y) {
 		Vector3 d1 = q1 - p1, d2 = q2 - p2, r = p1 - p2;
 		float a = Vector3.Dot(d1, d1), e = Vector3.Dot(d2, d2), f = Vector3.Dot(d2, r), s = 0f, t = 0f;
-		if (a <= 1e-20f) { if (e > 1e-20f) t = Clamp01(f / e); }
+		if (a <= 1e-20f) { if (e > 1e-20f) t = Mathf.Clamp01(f / e); }
 		else {
 			float c = Vector3.Dot(d1, r);
-			if (e <= 1e-20f) s = Clamp01(-c / a);
+			if (e <= 1e-20f) s = Mathf.Clamp01(-c / a);
 			else {
 				float b = Vector3.Dot(d1, d2), den = a * e - b * b;
-				s = den > 1e-7f * a * e ? Clamp01((b * f - c * e) / den) : 0f;
+				s = den > 1e-7f * a * e ? Mathf.Clamp01((b * f - c * e) / den) : 0f;
 				t = (b * s + f) / e;
-				if (t < 0f) { t = 0f; s = Clamp01(-c / a); }
-				else if (t > 1f) { t = 1f; s = Clamp01((b - c) / a); }
+				if (t < 0f) { t = 0f; s = Mathf.Clamp01(-c / a); }
+				else if (t > 1f) { t = 1f; s = Mathf.Clamp01((b - c) / a); }
 			}
 		}
 		x = p1 + d1 * s; y = p2 + d2 * t;
 		return (x - y).magnitude;
 	}
-
-	static float Clamp01(float v) => v < 0f ? 0f : v > 1f ? 1f : v;
 }
 }

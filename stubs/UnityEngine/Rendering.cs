@@ -94,8 +94,7 @@ public class GUILayer : Behaviour {
 		GUIElement hit = null;
 		foreach (var e in FindObjectsOfType<GUIElement>()) {
 			if (cam != null && (cam.cullingMask & (1 << e.gameObject.layer)) == 0) continue;
-			Rect r = e.GetScreenRect();
-			if (screenPosition.x < r.x || screenPosition.y < r.y || screenPosition.x >= r.x + r.width || screenPosition.y >= r.y + r.height) continue;
+			if (!e.GetScreenRect().Contains(screenPosition)) continue;
 			if (hit == null || e.transform.position.z >= hit.transform.position.z) hit = e;
 		}
 		return hit;

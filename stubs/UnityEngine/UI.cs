@@ -106,8 +106,7 @@ public class EventSystem : MonoBehaviour {
 		foreach (var g in FindObjectsOfType<Graphic>()) {
 			var rt = g.transform as RectTransform;
 			if (!g.raycastTarget || rt == null) continue;
-			Rect r = rt.screenRect;
-			if (r.width <= 0 || r.height <= 0 || p.x < r.x || p.y < r.y || p.x >= r.x + r.width || p.y >= r.y + r.height) continue;
+			if (!rt.screenRect.Contains(p)) continue;
 			bool blocks = true;
 			for (Transform t = rt; t != null && blocks; t = t.parent) {
 				var cg = t.GetComponent<CanvasGroup>();
