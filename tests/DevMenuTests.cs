@@ -11,9 +11,7 @@ public class DevMenuTests {
 
 	/// <summary>From the start to the level grid of set 0, then a long press on level 2 (index 1).</summary>
 	static string Open (Game g) {
-		g.ToMenu ().Do ("press Singleplayer");
-		g.Do ("wait 2");
-		g.Do ("tap " + Game.At (g.Do ("show"), "slot 0"));
+		g.Do ("tap " + Game.At (MenuScreensTests.Sets (g), "slot 0"));
 		g.Do ("wait 2");
 		g.Do ("hold " + Game.At (g.Do ("show"), "slot 1") + " 1");
 		return g.Do ("show");

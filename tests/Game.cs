@@ -56,6 +56,12 @@ sealed class Game : IDisposable {
 		return dir;
 	}
 
+	/// <summary>The save in the data folder's player settings, as JSON: what WithSave writes.</summary>
+	public static string Save(string data) {
+		string line = Array.Find(File.ReadAllLines(Path.Combine(data, "prefs.txt")), l => l.StartsWith("profile_0\t"));
+		return Dump.CompressIn(Uri.UnescapeDataString(line.Substring(10)));
+	}
+
 	/// <summary>From the start to the menu scene, its fade-in done.</summary>
 	public Game ToMenu() {
 		Do("wait 6");

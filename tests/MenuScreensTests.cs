@@ -4,7 +4,7 @@ using Xunit;
 public class MenuScreensTests {
 	const string grid = "{\"0\":{\"lastTrackedLevel\":3,\"skipped\":[1],\"everSkipped\":true},\"2\":{\"lastTrackedLevel\":2}}";
 
-	static string Sets (Game game) {
+	internal static string Sets (Game game) {
 		game.ToMenu ().Do ("press Singleplayer");
 		game.Do ("wait 1");
 		return game.Do ("show");

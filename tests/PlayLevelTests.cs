@@ -90,11 +90,6 @@ public class PlayLevelTests {
 		return shown;
 	}
 
-	internal static string Save(Game g) {
-		string line = File.ReadAllLines(Path.Combine(g.data, "prefs.txt")).First(l => l.StartsWith("profile_0\t"));
-		return Dump.CompressIn(Uri.UnescapeDataString(line.Substring(10)));
-	}
-
 	static string Cache(Game g) { return Path.Combine(g.data, "level_cache_v1", "0.0.json"); }
 
 	// ---- one test a job ----
@@ -262,7 +257,7 @@ public class PlayLevelTests {
 		Assert.Contains("input lock: on", Solve(g, 0, 0));
 		g.Do("wait 3");
 		Assert.Contains("text LevelText: Level 2", g.Do("show"));
-		Assert.Contains("\"0\":{\"lastTrackedLevel\":0", Save(g));
+		Assert.Contains("\"0\":{\"lastTrackedLevel\":0", Game.Save(g.data));
 		Assert.False(File.Exists(Cache(g)));
 		Assert.Contains("ACHIEVEMENT_ID_2", Uri.UnescapeDataString(File.ReadAllText(Path.Combine(g.data, "prefs.txt"))));
 	}
@@ -286,7 +281,7 @@ public class PlayLevelTests {
 		g.Do("press SkipButton");
 		g.Do("wait 3");
 		Assert.Contains("text LevelText: Level 2", g.Do("show"));
-		Assert.Contains("\"0\":{\"lastTrackedLevel\":0,\"skipped\":[0],\"everSkipped\":true}", Save(g));
+		Assert.Contains("\"0\":{\"lastTrackedLevel\":0,\"skipped\":[0],\"everSkipped\":true}", Game.Save(g.data));
 	}
 
 	[Fact]
@@ -306,7 +301,7 @@ public class PlayLevelTests {
 			g.Do("press SkipButton");
 			g.Do("wait 3");
 			Assert.Contains("text LevelText: Level 3", g.Do("show"));
-			Assert.Contains("\"lastTrackedLevel\":2,\"skipped\":[0,1,2]", Save(g));
+			Assert.Contains("\"lastTrackedLevel\":2,\"skipped\":[0,1,2]", Game.Save(g.data));
 		}
 	}
 
@@ -315,7 +310,7 @@ public class PlayLevelTests {
 		using Game g = Play(new Game(Game.WithSave("{\"0\":{\"lastTrackedLevel\":1,\"skipped\":[0],\"everSkipped\":true}}")));
 		Solve(g, 0, 0);
 		g.Do("wait 3");
-		Assert.Contains("\"0\":{\"lastTrackedLevel\":1,\"skipped\":null,\"everSkipped\":true}", Save(g));
+		Assert.Contains("\"0\":{\"lastTrackedLevel\":1,\"skipped\":null,\"everSkipped\":true}", Game.Save(g.data));
 	}
 
 	[Fact]
@@ -367,7 +362,7 @@ public class PlayLevelTests {
 		for (int i = 0; i < 4; i++) g.Do("click Tutorial");
 		Solve(g, 0, 0);
 		g.Do("wait 3");
-		Assert.Contains("\"tutorialHidden\":{\"0\":true}", Save(g));
+		Assert.Contains("\"tutorialHidden\":{\"0\":true}", Game.Save(g.data));
 		g.Do("click ScreenFader");
 		g.Do("wait 2");
 		g.Do("press ExitButton");

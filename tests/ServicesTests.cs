@@ -20,8 +20,7 @@ public class ServicesTests {
 	}
 
 	static SaveJSON Local (string data) {
-		string line = File.ReadAllLines (Path.Combine (data, "prefs.txt")).First (l => l.StartsWith ("profile_0\t"));
-		return new JsonReader ().Read<SaveJSON> (Dump.CompressIn (Uri.UnescapeDataString (line.Substring (10))));
+		return new JsonReader ().Read<SaveJSON> (Game.Save (data));
 	}
 
 	static string SignInFromOptions (Game game) {
