@@ -34,7 +34,7 @@ namespace UnityEngine {
 		internal static void EndFrame() { keysDown.Clear(); }
 	}
 
-	public static class SleepTimeout { public const int NeverSleep = -1, SystemSetting = -2; }
+	public static class SleepTimeout { public const int NeverSleep = -1; }
 
 	public static class Screen {
 		public static int width { get; internal set; }
