@@ -63,6 +63,7 @@ public class AnalyticsPlugin : MonoBehaviour {
         if (mGoogleAnalyticsObject != null)
         {
             mGoogleAnalyticsObject.Dispose();
+            mGoogleAnalyticsObject = null;
         }
     }
 

@@ -194,9 +194,9 @@ public class GameFramework : MonoBehaviour {
 
                 if (overflowX > 0f || overflowY > 0f) {
                     Vector3 camPosTrans = cachedTransform.position;
-                    // Zooms out along the axis that overflows more. z is scaled in proportion: a
-                    // 10% overflow moves the camera 10% further back.
-                    if (overflowX > overflowY) {
+                    // Zooms out along the axis that overflows more in proportion to its border. z is
+                    // scaled in proportion: a 10% overflow moves the camera 10% further back.
+                    if (neededX / borders.x > neededY / borders.y) {
                         camPosTrans.z = neededX * camPosTrans.z / borders.x;
                     }
                     else {

@@ -152,18 +152,40 @@ public class PlayLevelTests {
 	[InlineData("{\"blocks\":[{\"name\":\"0\",\"x\":-7,\"wRot\":1},{\"name\":\"0\",\"x\":7,\"wRot\":1}],\"data\":[{\"x\":-7.5,\"y\":-0.5},{\"x\":7.5,\"y\":0.5}],"
 		+ "\"middlePoints\":[],\"version\":1}", "Error: Level is too big for your screen! Returning to Main Menu.")]
 	public void ACorruptOrTooBigLevelGoesBackToTheMenu(string level, string error) {
+		using Game g = new Game(DevLevel(level)).ToMenu();
+		Assert.Contains(error, PlayDev(g));
+		g.Do("wait 4");
+		Assert.Contains("scenes: LoadingScene, MenuScene", g.Do("show"));
+	}
+
+	[Fact]
+	public void APatternOverflowingBothAxesIsZoomedOutByTheAxisThatOverflowsMoreInProportion() {
+		// Wider by more units (6 of about 4.9) but taller by a larger share (3.6 of about 2.8).
+		using Game g = new Game(DevLevel("{\"blocks\":[{\"name\":\"0\",\"wRot\":1}],\"data\":[{\"x\":-6,\"y\":-3.6},{\"x\":6,\"y\":3.6}],"
+			+ "\"middlePoints\":[],\"version\":1}")).ToMenu();
+		PlayDev(g);
+		g.Do("wait 4");
+		string shown = g.Do("show");
+		float[] corners = Regex.Matches(Regex.Match(shown, "pattern: ([^\n]*)").Value, @"-?\d+").Select(m => float.Parse(m.Value)).ToArray();
+		Assert.True(corners.Length == 4 && corners.All(c => c >= 0) && corners[2] <= 1280 && corners[3] <= 720, shown);
+	}
+
+	/// <summary>A data folder whose level 1 of set 0 has the given developer copy, encoded unless it is not JSON.</summary>
+	static string DevLevel(string level) {
 		string data = Game.WithSave("{}"), dev = Path.Combine(data, "DEV", "0", "0.json");
 		Directory.CreateDirectory(Path.GetDirectoryName(dev));
 		File.WriteAllText(dev, level.StartsWith("{") ? Dump.CompressOut(level) : level);
-		using Game g = new Game(data).ToMenu();
+		return data;
+	}
+
+	/// <summary>From the menu, the developer menu's Play dev on level 1 of set 0: it plays the level file in the data folder.</summary>
+	static string PlayDev(Game g) {
 		g.Do("press Singleplayer");
 		g.Do("wait 2");
 		g.Do("tap " + Game.At(g.Do("show"), "slot 0"));
 		g.Do("wait 2");
 		g.Do("hold " + Game.At(g.Do("show"), "slot 0") + " 1");
-		Assert.Contains(error, g.Do("press PlayDev")); // the developer menu plays the level file in the data folder
-		g.Do("wait 4");
-		Assert.Contains("scenes: LoadingScene, MenuScene", g.Do("show"));
+		return g.Do("press PlayDev");
 	}
 
 	[Fact]
