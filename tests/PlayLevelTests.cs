@@ -15,9 +15,7 @@ public class PlayLevelTests {
 
 	/// <summary>From the start into a level of a set, its intro shown (not yet tapped).</summary>
 	internal static Game Reach(Game g, int set = 0, int level = 0) {
-		g.ToMenu().Do("press Singleplayer");
-		g.Do("wait 2");
-		g.Do("tap " + Game.At(g.Do("show"), "slot " + set));
+		g.Do("tap " + Game.At(MenuScreensTests.Sets(g), "slot " + set));
 		g.Do("wait 2");
 		g.Do("tap " + Game.At(g.Do("show"), "slot " + level));
 		g.Do("wait 3");
@@ -152,7 +150,7 @@ public class PlayLevelTests {
 	[InlineData("{\"blocks\":[{\"name\":\"0\",\"x\":-7,\"wRot\":1},{\"name\":\"0\",\"x\":7,\"wRot\":1}],\"data\":[{\"x\":-7.5,\"y\":-0.5},{\"x\":7.5,\"y\":0.5}],"
 		+ "\"middlePoints\":[],\"version\":1}", "Error: Level is too big for your screen! Returning to Main Menu.")]
 	public void ACorruptOrTooBigLevelGoesBackToTheMenu(string level, string error) {
-		using Game g = new Game(DevLevel(level)).ToMenu();
+		using Game g = new Game(DevLevel(level));
 		Assert.Contains(error, PlayDev(g));
 		g.Do("wait 4");
 		Assert.Contains("scenes: LoadingScene, MenuScene", g.Do("show"));
@@ -162,7 +160,7 @@ public class PlayLevelTests {
 	public void APatternOverflowingBothAxesIsZoomedOutByTheAxisThatOverflowsMoreInProportion() {
 		// Wider by more units (6 of about 4.9) but taller by a larger share (3.6 of about 2.8).
 		using Game g = new Game(DevLevel("{\"blocks\":[{\"name\":\"0\",\"wRot\":1}],\"data\":[{\"x\":-6,\"y\":-3.6},{\"x\":6,\"y\":3.6}],"
-			+ "\"middlePoints\":[],\"version\":1}")).ToMenu();
+			+ "\"middlePoints\":[],\"version\":1}"));
 		PlayDev(g);
 		g.Do("wait 4");
 		string shown = g.Do("show");
@@ -178,11 +176,9 @@ public class PlayLevelTests {
 		return data;
 	}
 
-	/// <summary>From the menu, the developer menu's Play dev on level 1 of set 0: it plays the level file in the data folder.</summary>
+	/// <summary>From the start, the developer menu's Play dev on level 1 of set 0: it plays the level file in the data folder.</summary>
 	static string PlayDev(Game g) {
-		g.Do("press Singleplayer");
-		g.Do("wait 2");
-		g.Do("tap " + Game.At(g.Do("show"), "slot 0"));
+		g.Do("tap " + Game.At(MenuScreensTests.Sets(g), "slot 0"));
 		g.Do("wait 2");
 		g.Do("hold " + Game.At(g.Do("show"), "slot 0") + " 1");
 		return g.Do("press PlayDev");
