@@ -234,13 +234,13 @@ public class BlockLogic : MonoBehaviour
     Quaternion targetFullRot = Quaternion.Euler(rot);
     bool initStage = true;
     float direction = 0.0f;
-    float flipTimer = 0.45f;
+    float flipTimer = MetadataDB.flipMoveTime;
     while ((double) flipTimer > 0.0)
     {
       flipTimer -= Time.smoothDeltaTime;
       float lerpFactor;
       if ((double) flipTimer > 0.0)
-        lerpFactor = Mathf.SmoothStep(0.0f, 1f, Mathf.Abs(direction - flipTimer / 0.45f));
+        lerpFactor = Mathf.SmoothStep(0.0f, 1f, Mathf.Abs(direction - flipTimer / MetadataDB.flipMoveTime));
       else
         lerpFactor = direction;
       hitBlock.localPosition = Vector3.Lerp(startPosition, destPosition, lerpFactor);
@@ -250,7 +250,7 @@ public class BlockLogic : MonoBehaviour
       if ((double) flipTimer <= 0.0 && initStage)
       {
         initStage = false;
-        flipTimer = 0.45f;
+        flipTimer = MetadataDB.flipMoveTime;
         direction = 1f;
         destRotation = targetFullRot;
       }
@@ -445,10 +445,10 @@ public class BlockLogic : MonoBehaviour
   /// </summary>
   private bool CanWeMoveThere(List<VertexModel> vertexData, Transform flatModel)
   {
-    flatModel.localScale = MetadataDB.flatVectScale * 0.93f;
+    flatModel.localScale = MetadataDB.flatVectScale * CWMT_FlatScale;
     // The cast starts 2 units in front and travels 2.5, passing through the whole board depth. The
     // model's own collider is removed from the hits.
-    List<RaycastHit> sphereHits = Physics.SphereCastAll(flatModel.position + Vector3.back * 2f, 0.06f, Vector3.forward, 2.5f, 1024).ToList<RaycastHit>();
+    List<RaycastHit> sphereHits = Physics.SphereCastAll(flatModel.position + Vector3.back * 2f, CWMT_SphScale, Vector3.forward, 2.5f, 1024).ToList<RaycastHit>();
     sphereHits.RemoveAll(g => g.transform.GetInstanceID() == flatModel.GetInstanceID());
     if (sphereHits.Count > 0)
     {
@@ -463,7 +463,7 @@ public class BlockLogic : MonoBehaviour
         nextIndex = index + 1;
       Vector3 capsuleStart = flatModel.TransformPoint(vertexData[index].localPosition) + Vector3.back * 2f;
       Vector3 capsuleEnd = flatModel.TransformPoint(vertexData[nextIndex].localPosition) + Vector3.back * 2f;
-      List<RaycastHit> capsuleHits = Physics.CapsuleCastAll(capsuleStart, capsuleEnd, 0.005f, Vector3.forward, 2.5f, 1024).ToList<RaycastHit>();
+      List<RaycastHit> capsuleHits = Physics.CapsuleCastAll(capsuleStart, capsuleEnd, CWMT_CapsuleScale, Vector3.forward, 2.5f, 1024).ToList<RaycastHit>();
       capsuleHits.RemoveAll(g => g.transform.GetInstanceID() == flatModel.GetInstanceID());
       if (capsuleHits.Count > 0)
       {
@@ -522,7 +522,7 @@ public class BlockLogic : MonoBehaviour
         if (hitInfo.collider.tag == "BlockLogic" && hitInfo.transform.gameObject.layer == 10)
         {
           // Touching the held block again within 0.01 units re-enables dragging.
-          if ((hitInfo.transform.position - hitBlock.position).sqrMagnitude <= 0.0001f)
+          if ((hitInfo.transform.position - hitBlock.position).sqrMagnitude <= MetadataDB.sqrMagDist)
           {
             movePermission = true;
             return;
@@ -612,9 +612,9 @@ public class BlockLogic : MonoBehaviour
       {
         // The touch is projected at the depth used for held blocks. The same value is restored as
         // local z on release.
-        Vector3 worldPoint = this.mainCamera.ScreenToWorldPoint(new Vector3(position.x, position.y, cachedTransform.position.z - 0.1250517f));
+        Vector3 worldPoint = this.mainCamera.ScreenToWorldPoint(new Vector3(position.x, position.y, cachedTransform.position.z - MetadataDB.hitBlockLocZ));
         // Drag and rotate both start only after a 0.25 s hold. A shorter touch counts as a tap.
-        bool heldLongEnough = this.timer.HasValue && (double) Time.time - (double) this.timer.Value > 0.25;
+        bool heldLongEnough = this.timer.HasValue && (double) Time.time - (double) this.timer.Value > MetadataDB.timeTapBorder;
         if (this.rotateMode && heldLongEnough)
         {
           Vector3 from = worldPoint - this.hitBlock.position;
@@ -667,9 +667,9 @@ public class BlockLogic : MonoBehaviour
       if ((Object) this.hitBlock != (Object) null)
       {
         Vector3 localPosition = this.hitBlock.localPosition;
-        localPosition.z = -0.1250517f;
+        localPosition.z = -MetadataDB.hitBlockLocZ;
         this.hitBlock.localPosition = localPosition;
-        bool quickTap = this.timer.HasValue && (double) Time.time - (double) this.timer.Value < 0.25;
+        bool quickTap = this.timer.HasValue && (double) Time.time - (double) this.timer.Value < MetadataDB.timeTapBorder;
         // Releasing a dragged block in the tray corner returns it to the tray. In player
         // modes its name is put back in the available list before the object is destroyed.
         if (this.movePermission && (double) position.x > (double) this.blockPickerScr.hotZone.x && (double) position.y < (double) this.blockPickerScr.hotZone.y)
@@ -739,7 +739,7 @@ public class BlockLogic : MonoBehaviour
       Vector3 position = flatModel.TransformPoint(ownVertices[index1].localPosition);
       int index2 = 0;
       // Any collider within 0.25 of any own vertex is a snap candidate. Duplicates are dropped.
-      Collider[] colliderArray = Physics.OverlapSphere(position, 0.25f, 1024);
+      Collider[] colliderArray = Physics.OverlapSphere(position, ovrSph_From_Every_Vertex, 1024);
       while (index2 < colliderArray.Length)
       {
         if (!nearbyColliders.Contains(colliderArray[index2]))
@@ -758,7 +758,7 @@ public class BlockLogic : MonoBehaviour
     // 11).
     if (GameFramework.currentMode == GameFramework.ModeType.SinglePlayer || GameFramework.currentMode == GameFramework.ModeType.OnlinePlayer)
     {
-      if (Physics.CheckSphere(flatModel.position, 0.06f, 2048))
+      if (Physics.CheckSphere(flatModel.position, isPattDetected_Sphere, 2048))
         nearbyBlocks.Add(this.gameFramework.patternPlaceholder);
     }
     if (nearbyBlocks.Count > 0)
@@ -799,7 +799,7 @@ public class BlockLogic : MonoBehaviour
           }
         }
         // Only middle-point pairs within squared distance 0.5 (about 0.71 units) may drive a snap.
-        middleDistances.RemoveAll(middle => middle.distance > 0.5f);
+        middleDistances.RemoveAll(middle => middle.distance > middlePointDist_Area);
         List<DistRankModel> sortedMiddleDistances = middleDistances.OrderBy(go => go.distance).ToList<DistRankModel>();
         for (int index3 = 0; index3 < sortedMiddleDistances.Count; ++index3)
         {
@@ -807,8 +807,8 @@ public class BlockLogic : MonoBehaviour
           Transform targetMiddle = targetBlock.GetChild(targetMiddlePoints[sortedMiddleDistances[index3].idTarget].middlePointRef.Value);
           Vector3 ownDir = ownMiddle.rotation * Vector3.forward;
           Vector3 targetDir = targetMiddle.rotation * Vector3.forward;
-          float ownAngle = Mathf.Atan2(ownDir.y, ownDir.x) * 57.29578f;
-          float targetAngle = Mathf.Atan2(targetDir.y, targetDir.x) * 57.29578f;
+          float ownAngle = Mathf.Atan2(ownDir.y, ownDir.x) * Mathf.Rad2Deg;
+          float targetAngle = Mathf.Atan2(targetDir.y, targetDir.x) * Mathf.Rad2Deg;
           float angleDelta = Mathf.DeltaAngle(ownAngle, targetAngle);
           bool canSnap = false;
           bool ownFlipped = false;
@@ -832,10 +832,10 @@ public class BlockLogic : MonoBehaviour
           // swaps which rule applies where.
           if (ownFlipped == targetFlipped)
           {
-            if (Mathf.Abs(angleDelta) >= this.angleLimit_Outside || Mathf.Abs(angleDelta) <= 22.0 && targetBlock.gameObject.layer == 11)
+            if (Mathf.Abs(angleDelta) >= this.angleLimit_Outside || Mathf.Abs(angleDelta) <= angleLimit_Inside && targetBlock.gameObject.layer == 11)
               canSnap = true;
           }
-          else if (Mathf.Abs(angleDelta) >= this.angleLimit_Outside && targetBlock.gameObject.layer == 11 || Mathf.Abs(angleDelta) <= 22.0)
+          else if (Mathf.Abs(angleDelta) >= this.angleLimit_Outside && targetBlock.gameObject.layer == 11 || Mathf.Abs(angleDelta) <= angleLimit_Inside)
             canSnap = true;
           if (canSnap)
           {
@@ -850,7 +850,7 @@ public class BlockLogic : MonoBehaviour
               float sign = Mathf.Sign(angleDelta);
               this.hitBlock.Rotate(axis, correction * sign * -1f);
             }
-            else if (Mathf.Abs(angleDelta) <= 22.0)
+            else if (Mathf.Abs(angleDelta) <= angleLimit_Inside)
               this.hitBlock.Rotate(axis, angleDelta);
             Vector3 ownVertexLocal = ownVertices[sortedClosest[index2].idOwn].localPosition;
             Vector3 targetVertexWorld = nearbyBlocks[sortedClosest[index2].hitListIndex].TransformPoint(targetVertices[sortedClosest[index2].idTarget].localPosition);
@@ -883,7 +883,7 @@ public class BlockLogic : MonoBehaviour
                       if (layer != 8 && layer != 11)
                       {
                         Transform placedFlat = current.GetChild(0);
-                        if (!Physics.CheckSphere(placedFlat.position, 0.02f, 2048))
+                        if (!Physics.CheckSphere(placedFlat.position, victoryVertexPatternCheckSphere, 2048))
                         {
                           notOnPattern = true;
                           break;
@@ -895,10 +895,10 @@ public class BlockLogic : MonoBehaviour
                           // A vertex matches when it lies within 0.01 of a pattern vertex. A
                           // vertex inside the pattern but on no listed vertex is added to the
                           // working copy, so later blocks can match it.
-                          int matchCount = patternVertices.Count(vert => (patternPlaceholder.TransformPoint(vert.localPosition) - vertPos).sqrMagnitude <= 0.0001f);
+                          int matchCount = patternVertices.Count(vert => (patternPlaceholder.TransformPoint(vert.localPosition) - vertPos).sqrMagnitude <= MetadataDB.sqrMagDist);
                           if (matchCount == 0)
                           {
-                            if (Physics.CheckSphere(vertPos, 0.02f, 2048))
+                            if (Physics.CheckSphere(vertPos, victoryVertexPatternCheckSphere, 2048))
                             {
                               patternVertices.Add(new VertexModel(patternPlaceholder.InverseTransformPoint(vertPos), new int?()));
                             }
@@ -973,7 +973,7 @@ public class BlockLogic : MonoBehaviour
     if (accepted)
     {
       // A 0.4 move timer makes the block holder animate from the current pose to the destination.
-      this.hitBlockDataHolder.blockMoveTimer = new float?(0.4f);
+      this.hitBlockDataHolder.blockMoveTimer = new float?(MetadataDB.blockMoveTime);
       this.hitBlockDataHolder.oldLocPos = this.hitBlock.localPosition;
       this.hitBlockDataHolder.oldLocRot = this.hitBlock.localRotation;
       this.hitBlock = (Transform) null;

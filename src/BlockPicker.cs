@@ -96,7 +96,7 @@ public class BlockPicker : MonoBehaviour {
                     Vector3 holderTrans = blockLogic.hitBlock.position;
                     // Lifts the held block by the same z offset used when a block is spawned from
                     // a drag, so it sits above the board.
-                    holderTrans.z -= 0.1250517f;
+                    holderTrans.z -= MetadataDB.hitBlockLocZ;
                     blockLogic.hitBlock.position = holderTrans;
 
                     blockLogic.HelperGUIShow(true);
@@ -300,9 +300,9 @@ public class BlockPicker : MonoBehaviour {
                         RefreshAB();
                     }
 
-                    // The spawn depth uses the same 0.1250517 offset in front of the board as a
+                    // The spawn depth uses the same hitBlockLocZ offset in front of the board as a
                     // restored held block.
-                    SpawnBlock(modelName, mainCamera.ScreenToWorldPoint(new Vector3(evtData.position.x, evtData.position.y, blockLogicTrans.position.z - 0.1250517f)), Quaternion.identity, true);
+                    SpawnBlock(modelName, mainCamera.ScreenToWorldPoint(new Vector3(evtData.position.x, evtData.position.y, blockLogicTrans.position.z - MetadataDB.hitBlockLocZ)), Quaternion.identity, true);
 
                     // The timer is set 0.2 s in the past, so it reads as if the block had already
                     // been held that long.

@@ -10,7 +10,7 @@ public class CreditsMenu : MonoBehaviour {
 	void Awake() {
 		animEventsUtils = GetComponent<AnimEventsUtils>();
 		// Shows the fixed build label and the thanks text from the language table.
-		buildVersion.text = string.Format("Build Version: <i>{0}</i>\nGoogle Play Distribution", "0.5 (arm)");
+		buildVersion.text = string.Format("Build Version: <i>{0}</i>\nGoogle Play Distribution", MetadataDB.gameVersion);
 		text_box.text = MetadataDB.LANG.THANKS_BOX;
 	}
 

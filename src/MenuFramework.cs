@@ -99,13 +99,13 @@ public class MenuFramework : MonoBehaviour
     IEnumerator ScreenTransition(Vector3 cameraDest)
     {
         Vector3 cameraStartPos = mainCameraTrans.position;
-        float timer = 800 * 0.001f;
+        float timer = MetadataDB.screenTransitionTime;
         while (timer > 0.0f)
         {
             timer -= Time.smoothDeltaTime;
             // SmoothStep eases the 0.8 s camera glide in and out. The final assignment after the
             // loop snaps to the exact destination, because the last step may overshoot the timer.
-            mainCameraTrans.position = Vector3.Lerp(cameraStartPos, cameraDest, Mathf.SmoothStep(0, 1, 1 - (timer / (800 * 0.001f))));
+            mainCameraTrans.position = Vector3.Lerp(cameraStartPos, cameraDest, Mathf.SmoothStep(0, 1, 1 - (timer / MetadataDB.screenTransitionTime)));
             yield return new WaitForEndOfFrame();
         }
         mainCameraTrans.position = cameraDest;
@@ -168,7 +168,7 @@ public class MenuFramework : MonoBehaviour
         }
 
         bool execDone = false;
-        float timer = 800 * 0.001f;
+        float timer = MetadataDB.screenTransitionTime;
         while (timer > 0.0f)
         {
             timer -= Time.smoothDeltaTime;
@@ -176,7 +176,7 @@ public class MenuFramework : MonoBehaviour
             // Alpha runs from 1 to 0 when direction is 0 and from 0 to 1 when direction is 1. At
             // mid-fade, with timer 0.4 of 0.8, both give 0.5.
             float alpha = (timer > 0.0f) ? 
-                Mathf.Clamp01(Mathf.Abs(direction - (timer / (800 * 0.001f)))) : direction;
+                Mathf.Clamp01(Mathf.Abs(direction - (timer / MetadataDB.screenTransitionTime))) : direction;
 
             // The chooser is activated once, when the pack items have faded below 0.25 alpha, so
             // it slides in over nearly invisible items.

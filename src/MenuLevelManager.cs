@@ -348,7 +348,7 @@ public class MenuLevelManager : MenuManagers
 
     public IEnumerator PageCounterFade(float fadeDir)
     {
-        float fadeTime = 800 * 0.001f;
+        float fadeTime = MetadataDB.screenTransitionTime;
         float timer = fadeTime;
 
         while (timer > 0.0f)

@@ -158,11 +158,11 @@ public class MenuSetManager : MenuManagers {
 				setSprite.sprite = setPlaceholder;
 				txtMesh.text = MetadataDB.LANG.SOON;
 				// Placeholder slots are named "Locked" so touch handling ignores them.
-				clone.name = "Locked";
+				clone.name = MenuFramework.lockedName;
 			} else {
 				setSprite.sprite = menuFramework.defaultThumbnail;
 				txtMesh.text = MetadataDB.LANG.ERROR;
-				clone.name = "Locked";
+				clone.name = MenuFramework.lockedName;
 			}
 		}
 	}
@@ -199,7 +199,7 @@ public class MenuSetManager : MenuManagers {
 			lastPosition = mainCamera.ScreenToViewportPoint(new Vector3(touch.position.x, 0.0f, 0.0f)).x;
 			// 9001 stands for "no set" when lastSet is null, so the first tap always counts as a
 			// new set.
-			if (hitInfo.transform.parent.name == "InputDummy" && hitInfo.collider.name != "Locked") {
+			if (hitInfo.transform.parent.name == "InputDummy" && hitInfo.collider.name != MenuFramework.lockedName) {
 				int setNum = Convert.ToInt32(hitInfo.collider.name);
 				//If new Set was touched, reset stored page to zero
 				if (setNum != (GameFramework.lastSet ?? 9001)){

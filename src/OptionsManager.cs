@@ -190,7 +190,7 @@ public class OptionsManager : MonoBehaviour {
 
 		// Stored inverted: 1 means help is hidden.
 		MetadataDB.helpHidden = !helpEnabled.isOn;
-		PlayerPrefs.SetInt("help_hidden", System.Convert.ToInt32(MetadataDB.helpHidden));
+		PlayerPrefs.SetInt(MetadataDB.helpHiddenName, System.Convert.ToInt32(MetadataDB.helpHidden));
 		PlayerPrefs.Save ();
 		MusicManager.PlayTap ();
 	}
