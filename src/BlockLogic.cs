@@ -83,7 +83,7 @@ public class BlockLogic : MonoBehaviour
     rotateMode = false;
     rot45only = false;
     hGUIArrowRepopStatus = false;
-    this.timer = new float?();
+    this.timer = null;
     standbySelect = null;
     standbySelectReady = false;
     helperGUILocalBounds = helperGUIArrowRenderer.bounds;
@@ -93,7 +93,7 @@ public class BlockLogic : MonoBehaviour
     switch (GameFramework.currentMode)
     {
       case GameFramework.ModeType.SinglePlayer:
-        fullPathToBlockCacheFile = string.Format("{0}{1}.{2}.json", (object) MetadataDB.cachePath, (object) GameFramework.lastSet.Value.ToString(), (object) GameFramework.lastLevel.Value.ToString());
+        fullPathToBlockCacheFile = string.Format("{0}{1}.{2}.json", MetadataDB.cachePath, GameFramework.lastSet.Value.ToString(), GameFramework.lastLevel.Value.ToString());
         break;
     }
   }
@@ -159,39 +159,28 @@ public class BlockLogic : MonoBehaviour
   public void DumpCurrentBlockCache()
   {
     List<TransformJSON> transformJsonList = new List<TransformJSON>(cachedTransform.childCount);
-    int? hitBlockIndex = new int?();
-    int? hitBlockId = new int?();
-    if ((Object) hitBlock != (Object) null)
-      hitBlockId = new int?(hitBlock.GetInstanceID());
-    IEnumerator enumerator = cachedTransform.GetEnumerator();
-    try
+    int? hitBlockIndex = null;
+    int? hitBlockId = null;
+    if (hitBlock != null)
+      hitBlockId = hitBlock.GetInstanceID();
+    foreach (Transform child in cachedTransform)
     {
-      while (enumerator.MoveNext())
+      if (child.gameObject.layer == 0)
       {
-        Transform current = (Transform) enumerator.Current;
-        if (current.gameObject.layer == 0)
+        transformJsonList.Add(new TransformJSON(child, cachedTransform, child.name));
+        if (hitBlockId.HasValue && hitBlockId.Value == child.GetInstanceID())
         {
-          transformJsonList.Add(new TransformJSON(current, cachedTransform, current.name));
-          if (hitBlockId.HasValue && hitBlockId.Value == current.GetInstanceID())
-          {
-            // Clearing the id stops the check from running again once the held block has been
-            // found.
-            hitBlockIndex = new int?(transformJsonList.Count - 1);
-            hitBlockId = new int?();
-          }
+          // Clearing the id stops the check from running again once the held block has been
+          // found.
+          hitBlockIndex = transformJsonList.Count - 1;
+          hitBlockId = null;
         }
       }
-    }
-    finally
-    {
-      System.IDisposable disposable = enumerator as System.IDisposable;
-      if (disposable != null)
-        disposable.Dispose();
     }
     // An empty layout deletes the cache file, so an old save never outlives a cleared board.
     if (transformJsonList.Count > 0)
     {
-      string contents = Dump.CompressOut(MetadataDB.jsonWriter.Write((object) new BlockCacheWrapper(hitBlockIndex, transformJsonList.ToArray())));
+      string contents = Dump.CompressOut(MetadataDB.jsonWriter.Write(new BlockCacheWrapper(hitBlockIndex, transformJsonList.ToArray())));
       Directory.CreateDirectory(MetadataDB.cachePath);
       File.WriteAllText(fullPathToBlockCacheFile, contents, System.Text.Encoding.UTF8);
     }
@@ -235,11 +224,11 @@ public class BlockLogic : MonoBehaviour
     bool initStage = true;
     float direction = 0.0f;
     float flipTimer = MetadataDB.flipMoveTime;
-    while ((double) flipTimer > 0.0)
+    while (flipTimer > 0f)
     {
       flipTimer -= Time.smoothDeltaTime;
       float lerpFactor;
-      if ((double) flipTimer > 0.0)
+      if (flipTimer > 0f)
         lerpFactor = Mathf.SmoothStep(0.0f, 1f, Mathf.Abs(direction - flipTimer / MetadataDB.flipMoveTime));
       else
         lerpFactor = direction;
@@ -247,14 +236,14 @@ public class BlockLogic : MonoBehaviour
       hitBlock.localRotation = Quaternion.Lerp(startRotation, destRotation, lerpFactor);
       // At the end of the first half the timer is reloaded. The destination becomes the full 180°
       // turn, and the lifted pose stays the start of the second half.
-      if ((double) flipTimer <= 0.0 && initStage)
+      if (flipTimer <= 0f && initStage)
       {
         initStage = false;
         flipTimer = MetadataDB.flipMoveTime;
         direction = 1f;
         destRotation = targetFullRot;
       }
-      yield return (object) new WaitForEndOfFrame();
+      yield return new WaitForEndOfFrame();
     }
     HelperGUIShow(true);
     InputSupervisor_v2.globalLock = false;
@@ -269,12 +258,12 @@ public class BlockLogic : MonoBehaviour
     float direction = 0.0f;
     if (helperGUIStatus)
       direction = 1f;
-    while ((double) Mathf.Abs(this.helperGUIArrowRenderer.color.a - direction) > 0.00999999977648258)
+    while (Mathf.Abs(this.helperGUIArrowRenderer.color.a - direction) > 0.01f)
     {
       Color col = this.helperGUIArrowRenderer.color;
       col.a = Mathf.MoveTowards(this.helperGUIArrowRenderer.color.a, direction, 4f * Time.smoothDeltaTime);
       this.helperGUIArrowRenderer.color = col;
-      yield return (object) new WaitForEndOfFrame();
+      yield return new WaitForEndOfFrame();
     }
     Color col1 = helperGUIArrowRenderer.color;
     col1.a = direction;
@@ -338,21 +327,21 @@ public class BlockLogic : MonoBehaviour
         // The two mesh-bounds corners nearest the board centre define the edge the arrow is placed
         // on.
         IOrderedEnumerable<Vector3> nearestCorners = corners.OrderBy(vect => (worldCenter - vect).sqrMagnitude);
-        Vector3 cornerA = nearestCorners.ElementAt<Vector3>(0);
-        Vector3 cornerB = nearestCorners.ElementAt<Vector3>(1);
+        Vector3 cornerA = nearestCorners.ElementAt(0);
+        Vector3 cornerB = nearestCorners.ElementAt(1);
         float lerpX = Mathf.InverseLerp(cornerA.x, cornerB.x, edgePoint.x);
         float lerpY = Mathf.InverseLerp(cornerA.y, cornerB.y, edgePoint.y);
         bool snappedToMiddle = false;
         // Edge positions between 30% and 70% snap to the edge midpoint. Others snap to a corner.
         // Example: 0.45 becomes 0.5, while 0.8 becomes 1.
-        if ((double) lerpX > 0.300000011920929 && (double) lerpX < 0.699999988079071)
+        if (lerpX > 0.3f && lerpX < 0.7f)
         {
           lerpX = 0.5f;
           snappedToMiddle = true;
         }
         else
           lerpX = Mathf.Round(lerpX);
-        if ((double) lerpY > 0.300000011920929 && (double) lerpY < 0.699999988079071)
+        if (lerpY > 0.3f && lerpY < 0.7f)
         {
           lerpY = 0.5f;
           snappedToMiddle = true;
@@ -433,7 +422,7 @@ public class BlockLogic : MonoBehaviour
   /// </summary>
   private void HelperGUI180()
   {
-    if ((double) this.hitBlock.eulerAngles.y <= 179.0 || (double) this.hitBlock.eulerAngles.y >= 181.0)
+    if (this.hitBlock.eulerAngles.y <= 179f || this.hitBlock.eulerAngles.y >= 181f)
       return;
     this.helperGUI.Rotate(Vector3.up, 180f);
   }
@@ -448,7 +437,7 @@ public class BlockLogic : MonoBehaviour
     flatModel.localScale = MetadataDB.flatVectScale * CWMT_FlatScale;
     // The cast starts 2 units in front and travels 2.5, passing through the whole board depth. The
     // model's own collider is removed from the hits.
-    List<RaycastHit> sphereHits = Physics.SphereCastAll(flatModel.position + Vector3.back * 2f, CWMT_SphScale, Vector3.forward, 2.5f, 1024).ToList<RaycastHit>();
+    List<RaycastHit> sphereHits = Physics.SphereCastAll(flatModel.position + Vector3.back * 2f, CWMT_SphScale, Vector3.forward, 2.5f, 1024).ToList();
     sphereHits.RemoveAll(g => g.transform.GetInstanceID() == flatModel.GetInstanceID());
     if (sphereHits.Count > 0)
     {
@@ -463,7 +452,7 @@ public class BlockLogic : MonoBehaviour
         nextIndex = index + 1;
       Vector3 capsuleStart = flatModel.TransformPoint(vertexData[index].localPosition) + Vector3.back * 2f;
       Vector3 capsuleEnd = flatModel.TransformPoint(vertexData[nextIndex].localPosition) + Vector3.back * 2f;
-      List<RaycastHit> capsuleHits = Physics.CapsuleCastAll(capsuleStart, capsuleEnd, CWMT_CapsuleScale, Vector3.forward, 2.5f, 1024).ToList<RaycastHit>();
+      List<RaycastHit> capsuleHits = Physics.CapsuleCastAll(capsuleStart, capsuleEnd, CWMT_CapsuleScale, Vector3.forward, 2.5f, 1024).ToList();
       capsuleHits.RemoveAll(g => g.transform.GetInstanceID() == flatModel.GetInstanceID());
       if (capsuleHits.Count > 0)
       {
@@ -482,19 +471,19 @@ public class BlockLogic : MonoBehaviour
   public void SetAsHitBlock(Transform newHitBlock)
   {
     hitBlockDataHolder = newHitBlock.GetComponent<BlockDataHolder>();
-    hitBlockDataHolder.blockMoveTimer = new float?();
+    hitBlockDataHolder.blockMoveTimer = null;
     hitBlock = newHitBlock.parent;
     hBlockSMeshBounds = hitBlock.GetComponentInChildren<MeshFilter>().sharedMesh.bounds;
   }
 
   public void OnTouchBegan(Touch touch)
   {
-    Ray ray = mainCamera.ScreenPointToRay((Vector3) touch.position);
+    Ray ray = mainCamera.ScreenPointToRay(touch.position);
     RaycastHit hitInfo;
     // The mask -2049 excludes layer 11, so the pattern itself can never be picked.
     if (!Physics.SphereCast(ray, 0.3f, out hitInfo, 10f, -2049))
       return;
-    if ((Object) hitBlock == (Object) null)
+    if (hitBlock == null)
     {
       if (hitInfo.transform.gameObject.layer == 10)
       {
@@ -510,7 +499,7 @@ public class BlockLogic : MonoBehaviour
     }
     else
     {
-      timer = new float?(Time.time);
+      timer = Time.time;
       if (hitInfo.collider.name == "RotationArrow")
         rotateMode = true;
       else if (hitInfo.collider.tag == "MapGround")
@@ -531,7 +520,7 @@ public class BlockLogic : MonoBehaviour
           Vector2 blockPos2D = new Vector2(hitBlock.position.x, hitBlock.position.y);
           // Another block more than 1 unit away becomes a standby choice. Update switches to it
           // after a 0.7 s hold or a 0.5 unit drag.
-          if ((hitPos2D - blockPos2D).sqrMagnitude > 1.0)
+          if ((hitPos2D - blockPos2D).sqrMagnitude > 1f)
           {
             standbySelect = hitInfo.transform;
           }
@@ -539,7 +528,7 @@ public class BlockLogic : MonoBehaviour
           return;
         }
         // A touch on anything else cancels the hold timer, so neither drag nor rotate starts.
-        this.timer = new float?();
+        this.timer = null;
       }
     }
   }
@@ -608,7 +597,7 @@ public class BlockLogic : MonoBehaviour
     Vector2 position = touch.position;
     if (touch.phase == TouchPhase.Began || touch.phase == TouchPhase.Moved)
     {
-      if ((Object) this.hitBlock != (Object) null)
+      if (this.hitBlock != null)
       {
         // The touch is projected at the depth used for held blocks. The same value is restored as
         // local z on release.
@@ -621,7 +610,7 @@ public class BlockLogic : MonoBehaviour
           int flipSign = 1;
           // On a flipped block the Z axis runs the other way, so the arrow offset is subtracted
           // with the opposite sign.
-          if ((double) this.hitBlock.localEulerAngles.y > 179.0 && (double) this.hitBlock.localEulerAngles.y < 181.0)
+          if (this.hitBlock.localEulerAngles.y > 179f && this.hitBlock.localEulerAngles.y < 181f)
             flipSign = -1;
           Quaternion quaternion = Quaternion.FromToRotation(this.hitBlock.up, from);
           Vector3 euler = quaternion.eulerAngles;
@@ -644,7 +633,7 @@ public class BlockLogic : MonoBehaviour
           Vector3 vector3 = this.HitBlockPositionClamp(worldPoint);
           this.hitBlock.position = Vector3.Lerp(this.hitBlock.position, vector3, Time.smoothDeltaTime * 7f);
         }
-        else if ((Object) this.standbySelect != (Object) null)
+        else if (this.standbySelect != null)
         {
           if (this.timer.HasValue && (double) Time.time - (double) this.timer.Value > 0.700000017881393)
           {
@@ -664,7 +653,7 @@ public class BlockLogic : MonoBehaviour
     }
     else if (touch.phase == TouchPhase.Ended || touch.phase == TouchPhase.Canceled)
     {
-      if ((Object) this.hitBlock != (Object) null)
+      if (this.hitBlock != null)
       {
         Vector3 localPosition = this.hitBlock.localPosition;
         localPosition.z = -MetadataDB.hitBlockLocZ;
@@ -672,7 +661,7 @@ public class BlockLogic : MonoBehaviour
         bool quickTap = this.timer.HasValue && (double) Time.time - (double) this.timer.Value < MetadataDB.timeTapBorder;
         // Releasing a dragged block in the tray corner returns it to the tray. In player
         // modes its name is put back in the available list before the object is destroyed.
-        if (this.movePermission && (double) position.x > (double) this.blockPickerScr.hotZone.x && (double) position.y < (double) this.blockPickerScr.hotZone.y)
+        if (this.movePermission && position.x > this.blockPickerScr.hotZone.x && position.y < this.blockPickerScr.hotZone.y)
         {
           if (GameFramework.currentMode == GameFramework.ModeType.SinglePlayer || GameFramework.currentMode == GameFramework.ModeType.OnlinePlayer)
           {
@@ -681,7 +670,7 @@ public class BlockLogic : MonoBehaviour
           }
           if (this.helperGUIStatus)
             this.HelperGUIShow(false);
-          Object.Destroy((Object) this.hitBlock.gameObject);
+          Object.Destroy(this.hitBlock.gameObject);
           this.blockPickerScr.canvasAnim.SetBool(BlockPicker.hideUIHash, false);
         }
         else if (rotateMode && quickTap)
@@ -699,7 +688,7 @@ public class BlockLogic : MonoBehaviour
         // Every release clears all touch state, so the next touch starts from OnTouchBegan.
         timer = null;
         this.rotateMode = false;
-        this.standbySelect = (Transform) null;
+        this.standbySelect = null;
         this.standbySelectReady = false;
         this.movePermission = false;
         this.allowInput = false;
@@ -776,13 +765,13 @@ public class BlockLogic : MonoBehaviour
             distances.Add(new DistRankModel(mainLoopIndex, subLoopIndex, sqrMagnitude));
           }
         }
-        List<DistRankModel> sortedDistances = distances.OrderBy(go => go.distance).ToList<DistRankModel>();
+        List<DistRankModel> sortedDistances = distances.OrderBy(go => go.distance).ToList();
         DistRankModel distRankModel = sortedDistances[0];
         distRankModel.hitListIndex = index2;
         closestPerBlock.Add(distRankModel);
       }
       // Candidates are tried nearest first, ranked by their single closest vertex pair.
-      List<DistRankModel> sortedClosest = closestPerBlock.OrderBy(go => go.distance).ToList<DistRankModel>();
+      List<DistRankModel> sortedClosest = closestPerBlock.OrderBy(go => go.distance).ToList();
       List<VertexModel> ownMiddlePoints = ownVertices.FindAll(point => point.middlePointRef.HasValue);
       for (int index2 = 0; index2 < sortedClosest.Count; ++index2)
       {
@@ -800,7 +789,7 @@ public class BlockLogic : MonoBehaviour
         }
         // Only middle-point pairs within squared distance 0.5 (about 0.71 units) may drive a snap.
         middleDistances.RemoveAll(middle => middle.distance > middlePointDist_Area);
-        List<DistRankModel> sortedMiddleDistances = middleDistances.OrderBy(go => go.distance).ToList<DistRankModel>();
+        List<DistRankModel> sortedMiddleDistances = middleDistances.OrderBy(go => go.distance).ToList();
         for (int index3 = 0; index3 < sortedMiddleDistances.Count; ++index3)
         {
           Transform ownMiddle = flatModel.GetChild(ownMiddlePoints[sortedMiddleDistances[index3].idOwn].middlePointRef.Value);
@@ -813,20 +802,10 @@ public class BlockLogic : MonoBehaviour
           bool canSnap = false;
           bool ownFlipped = false;
           bool targetFlipped = false;
-          Vector3 eulerAngles1 = this.hitBlock.localEulerAngles;
-          if ((double) eulerAngles1.y > 179.0)
-          {
-            Vector3 eulerAngles2 = this.hitBlock.localEulerAngles;
-            if ((double) eulerAngles2.y < 181.0)
-              ownFlipped = true;
-          }
-          Vector3 eulerAngles3 = targetBlock.eulerAngles;
-          if ((double) eulerAngles3.y > 179.0)
-          {
-            Vector3 eulerAngles2 = targetBlock.eulerAngles;
-            if ((double) eulerAngles2.y < 181.0)
-              targetFlipped = true;
-          }
+          if (this.hitBlock.localEulerAngles.y > 179f && this.hitBlock.localEulerAngles.y < 181f)
+            ownFlipped = true;
+          if (targetBlock.eulerAngles.y > 179f && targetBlock.eulerAngles.y < 181f)
+            targetFlipped = true;
           // Edges face opposite ways (|delta| ≥ angleLimit_Outside, 158°) when joining another
           // block. Edges align (|delta| ≤ 22°) only against the pattern. A flip on one side only
           // swaps which rule applies where.
@@ -871,54 +850,43 @@ public class BlockLogic : MonoBehaviour
                 {
                   bool notOnPattern = false;
                   Transform patternPlaceholder = this.gameFramework.patternPlaceholder;
-                  List<VertexModel> patternVertices = patternPlaceholder.GetComponent<BlockDataHolder>().data.ToList<VertexModel>();
-                  IEnumerator enumerator = this.cachedTransform.GetEnumerator();
-                  try
+                  List<VertexModel> patternVertices = patternPlaceholder.GetComponent<BlockDataHolder>().data.ToList();
+                  foreach (Transform child in this.cachedTransform)
                   {
-                    while (enumerator.MoveNext())
+                    int layer = child.gameObject.layer;
+                    // Layers 8 and 11 are skipped, so only placed blocks are checked.
+                    if (layer != 8 && layer != 11)
                     {
-                      Transform current = (Transform) enumerator.Current;
-                      int layer = current.gameObject.layer;
-                      // Layers 8 and 11 are skipped, so only placed blocks are checked.
-                      if (layer != 8 && layer != 11)
+                      Transform placedFlat = child.GetChild(0);
+                      if (!Physics.CheckSphere(placedFlat.position, victoryVertexPatternCheckSphere, 2048))
                       {
-                        Transform placedFlat = current.GetChild(0);
-                        if (!Physics.CheckSphere(placedFlat.position, victoryVertexPatternCheckSphere, 2048))
+                        notOnPattern = true;
+                        break;
+                      }
+                      List<VertexModel> placedVertices = placedFlat.GetComponent<BlockDataHolder>().data;
+                      for (int vertIndex = 0; vertIndex < placedVertices.Count; ++vertIndex)
+                      {
+                        Vector3 vertPos = placedFlat.TransformPoint(placedVertices[vertIndex].localPosition);
+                        // A vertex matches when it lies within 0.01 of a pattern vertex. A
+                        // vertex inside the pattern but on no listed vertex is added to the
+                        // working copy, so later blocks can match it.
+                        int matchCount = patternVertices.Count(vert => (patternPlaceholder.TransformPoint(vert.localPosition) - vertPos).sqrMagnitude <= MetadataDB.sqrMagDist);
+                        if (matchCount == 0)
                         {
-                          notOnPattern = true;
-                          break;
-                        }
-                        List<VertexModel> placedVertices = placedFlat.GetComponent<BlockDataHolder>().data;
-                        for (int vertIndex = 0; vertIndex < placedVertices.Count; ++vertIndex)
-                        {
-                          Vector3 vertPos = placedFlat.TransformPoint(placedVertices[vertIndex].localPosition);
-                          // A vertex matches when it lies within 0.01 of a pattern vertex. A
-                          // vertex inside the pattern but on no listed vertex is added to the
-                          // working copy, so later blocks can match it.
-                          int matchCount = patternVertices.Count(vert => (patternPlaceholder.TransformPoint(vert.localPosition) - vertPos).sqrMagnitude <= MetadataDB.sqrMagDist);
-                          if (matchCount == 0)
+                          if (Physics.CheckSphere(vertPos, victoryVertexPatternCheckSphere, 2048))
                           {
-                            if (Physics.CheckSphere(vertPos, victoryVertexPatternCheckSphere, 2048))
-                            {
-                              patternVertices.Add(new VertexModel(patternPlaceholder.InverseTransformPoint(vertPos), new int?()));
-                            }
-                            else
-                            {
-                              notOnPattern = true;
-                              break;
-                            }
+                            patternVertices.Add(new VertexModel(patternPlaceholder.InverseTransformPoint(vertPos), null));
+                          }
+                          else
+                          {
+                            notOnPattern = true;
+                            break;
                           }
                         }
-                        if (notOnPattern)
-                          break;
                       }
+                      if (notOnPattern)
+                        break;
                     }
-                  }
-                  finally
-                  {
-                    System.IDisposable disposable = enumerator as System.IDisposable;
-                    if (disposable != null)
-                      disposable.Dispose();
                   }
                   if (!notOnPattern)
                   {
@@ -973,19 +941,19 @@ public class BlockLogic : MonoBehaviour
     if (accepted)
     {
       // A 0.4 move timer makes the block holder animate from the current pose to the destination.
-      this.hitBlockDataHolder.blockMoveTimer = new float?(MetadataDB.blockMoveTime);
+      this.hitBlockDataHolder.blockMoveTimer = MetadataDB.blockMoveTime;
       this.hitBlockDataHolder.oldLocPos = this.hitBlock.localPosition;
       this.hitBlockDataHolder.oldLocRot = this.hitBlock.localRotation;
-      this.hitBlock = (Transform) null;
+      this.hitBlock = null;
       // A pending standby block is picked up at once, with the same 0.2 s head start as a fresh
       // pick.
-      if (this.standbySelectReady && (Object) this.standbySelect != (Object) null)
+      if (this.standbySelectReady && this.standbySelect != null)
       {
         this.HelperGUIShow(false);
         this.SetAsHitBlock(this.standbySelect);
         this.standbySelectReady = false;
-        this.standbySelect = (Transform) null;
-        this.timer = new float?(Time.time - 0.2f);
+        this.standbySelect = null;
+        this.timer = Time.time - 0.2f;
         this.movePermission = true;
       }
       else
@@ -995,11 +963,11 @@ public class BlockLogic : MonoBehaviour
     {
       // On failure the held block stays selected. Only a pending standby switch also ends the
       // touch.
-      if (!this.standbySelectReady || !((Object) this.standbySelect != (Object) null))
+      if (!this.standbySelectReady || this.standbySelect == null)
         return;
-      this.timer = new float?();
+      this.timer = null;
       this.rotateMode = false;
-      this.standbySelect = (Transform) null;
+      this.standbySelect = null;
       this.standbySelectReady = false;
       this.movePermission = false;
       this.allowInput = false;
