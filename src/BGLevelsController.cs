@@ -107,11 +107,11 @@ public class BGLevelsController : MonoBehaviour {
 						}
 				}
 
-				int[] tmpPickString = {1, randomPickSetKey, randomPick};
-				if(tmpPickString[0] != currentBGLevels[0] 
-				   || tmpPickString[1] != currentBGLevels[1] 
-				   || tmpPickString[2] != currentBGLevels[2]) {
-					currentBGLevels = tmpPickString;
+				int[] candidateLevel = {1, randomPickSetKey, randomPick};
+				if(candidateLevel[0] != currentBGLevels[0] 
+				   || candidateLevel[1] != currentBGLevels[1] 
+				   || candidateLevel[2] != currentBGLevels[2]) {
+					currentBGLevels = candidateLevel;
 					skipDefaultSet = true;
 					break;
 				}
@@ -120,12 +120,12 @@ public class BGLevelsController : MonoBehaviour {
 
 		// Falls back to the default set when nothing was played or no new played level was found.
 		if(!skipDefaultSet) {
-			int [] tmpPickString = {0, 0, 9001};
+			int [] candidateLevel = {0, 0, 9001};
 			for (int i = 0; i < 3; i++) {
-				tmpPickString[2] = Random.Range(0, MetadataDB.defaultBGSet.Length);
-				if(tmpPickString[0] != currentBGLevels[0] 
-				   || tmpPickString[2] != currentBGLevels[2]) {
-					currentBGLevels = tmpPickString;
+				candidateLevel[2] = Random.Range(0, MetadataDB.defaultBGSet.Length);
+				if(candidateLevel[0] != currentBGLevels[0] 
+				   || candidateLevel[2] != currentBGLevels[2]) {
+					currentBGLevels = candidateLevel;
 					break;
 				}
 			}

@@ -106,43 +106,43 @@ public class BlockLogic : MonoBehaviour
   public Vector3 ApplyOffset(Vector3 origin, int offset, Quaternion rotCorrection)
   {
     origin += Vector3.back;
-    Vector3 zero = Vector3.zero;
+    Vector3 shift = Vector3.zero;
     switch (offset)
     {
     case 0:
-      zero.y += -0.005f;
-      zero.x += -0.01f;
+      shift.y += -0.005f;
+      shift.x += -0.01f;
       break;
     case 1:
-      zero.y += 0.005f;
-      zero.x += -0.01f;
+      shift.y += 0.005f;
+      shift.x += -0.01f;
       break;
     case 2:
-      zero.y += 0.01f;
-      zero.x += -0.005f;
+      shift.y += 0.01f;
+      shift.x += -0.005f;
       break;
     case 3:
-      zero.y += 0.01f;
-      zero.x += 0.005f;
+      shift.y += 0.01f;
+      shift.x += 0.005f;
       break;
     case 4:
-      zero.y += 0.005f;
-      zero.x += 0.01f;
+      shift.y += 0.005f;
+      shift.x += 0.01f;
       break;
     case 5:
-      zero.y += -0.005f;
-      zero.x += 0.01f;
+      shift.y += -0.005f;
+      shift.x += 0.01f;
       break;
     case 6:
-      zero.y += -0.01f;
-      zero.x += 0.005f;
+      shift.y += -0.01f;
+      shift.x += 0.005f;
       break;
     case 7:
-      zero.y += -0.01f;
-      zero.x += -0.005f;
+      shift.y += -0.01f;
+      shift.x += -0.005f;
       break;
     }
-    return origin + rotCorrection * zero;
+    return origin + rotCorrection * shift;
   }
 
   private void OnApplicationPause(bool pauseState)
@@ -265,9 +265,9 @@ public class BlockLogic : MonoBehaviour
       this.helperGUIArrowRenderer.color = col;
       yield return new WaitForEndOfFrame();
     }
-    Color col1 = helperGUIArrowRenderer.color;
-    col1.a = direction;
-    helperGUIArrowRenderer.color = col1;
+    Color finalColor = helperGUIArrowRenderer.color;
+    finalColor.a = direction;
+    helperGUIArrowRenderer.color = finalColor;
     if (helperGUIStatus)
       yield break;
     helperGUI.gameObject.SetActive(false);
@@ -612,16 +612,16 @@ public class BlockLogic : MonoBehaviour
           // with the opposite sign.
           if (this.hitBlock.localEulerAngles.y > 179f && this.hitBlock.localEulerAngles.y < 181f)
             flipSign = -1;
-          Quaternion quaternion = Quaternion.FromToRotation(this.hitBlock.up, from);
-          Vector3 euler = quaternion.eulerAngles;
+          Quaternion towardsFinger = Quaternion.FromToRotation(this.hitBlock.up, from);
+          Vector3 euler = towardsFinger.eulerAngles;
           euler.z -= this.nonOutwardsDir * flipSign;
-          quaternion.eulerAngles = euler;
-          Quaternion b = quaternion * this.hitBlock.rotation;
+          towardsFinger.eulerAngles = euler;
+          Quaternion targetRotation = towardsFinger * this.hitBlock.rotation;
           // Free rotation eases towards the finger at 5 per second. In 45° mode the target is
           // applied at once, then rounded. Example: 100° becomes 90°.
           if (!this.rot45only)
-            b = Quaternion.Lerp(this.hitBlock.rotation, b, Time.smoothDeltaTime * 5f);
-          float angleZ = b.eulerAngles.z;
+            targetRotation = Quaternion.Lerp(this.hitBlock.rotation, targetRotation, Time.smoothDeltaTime * 5f);
+          float angleZ = targetRotation.eulerAngles.z;
           if (this.rot45only)
             angleZ = Mathf.Round(angleZ / 45f) * 45f;
           this.hitBlock.eulerAngles = new Vector3(0.0f, this.hitBlock.eulerAngles.y, angleZ);
@@ -630,8 +630,8 @@ public class BlockLogic : MonoBehaviour
         {
           if (this.helperGUIStatus)
             this.HelperGUIShow(false);
-          Vector3 vector3 = this.HitBlockPositionClamp(worldPoint);
-          this.hitBlock.position = Vector3.Lerp(this.hitBlock.position, vector3, Time.smoothDeltaTime * 7f);
+          Vector3 clampedPosition = this.HitBlockPositionClamp(worldPoint);
+          this.hitBlock.position = Vector3.Lerp(this.hitBlock.position, clampedPosition, Time.smoothDeltaTime * 7f);
         }
         else if (this.standbySelect != null)
         {
@@ -722,26 +722,22 @@ public class BlockLogic : MonoBehaviour
     // Other blocks are moved to their destinations first, so the tests see final positions and not
     // positions still animating.
     this.cachedTransform.BroadcastMessage("InstantMovementNow", SendMessageOptions.DontRequireReceiver);
-    int index1 = 0;
-    while (index1 < ownVertices.Count)
+    for (int vertexIndex = 0; vertexIndex < ownVertices.Count; ++vertexIndex)
     {
-      Vector3 position = flatModel.TransformPoint(ownVertices[index1].localPosition);
-      int index2 = 0;
+      Vector3 position = flatModel.TransformPoint(ownVertices[vertexIndex].localPosition);
       // Any collider within 0.25 of any own vertex is a snap candidate. Duplicates are dropped.
       Collider[] colliderArray = Physics.OverlapSphere(position, ovrSph_From_Every_Vertex, 1024);
-      while (index2 < colliderArray.Length)
+      for (int colliderIndex = 0; colliderIndex < colliderArray.Length; ++colliderIndex)
       {
-        if (!nearbyColliders.Contains(colliderArray[index2]))
-          nearbyColliders.Add(colliderArray[index2]);
-        ++index2;
+        if (!nearbyColliders.Contains(colliderArray[colliderIndex]))
+          nearbyColliders.Add(colliderArray[colliderIndex]);
       }
-      ++index1;
     }
     List<Transform> nearbyBlocks = new List<Transform>(nearbyColliders.Count);
-    for (int index2 = 0; index2 < nearbyColliders.Count; ++index2)
+    for (int colliderIndex = 0; colliderIndex < nearbyColliders.Count; ++colliderIndex)
     {
-      if (nearbyColliders[index2].transform.GetInstanceID() != flatModel.GetInstanceID())
-        nearbyBlocks.Add(nearbyColliders[index2].transform);
+      if (nearbyColliders[colliderIndex].transform.GetInstanceID() != flatModel.GetInstanceID())
+        nearbyBlocks.Add(nearbyColliders[colliderIndex].transform);
     }
     // The pattern counts as a candidate only when the block centre lies over it (mask 2048, layer
     // 11).
@@ -753,29 +749,29 @@ public class BlockLogic : MonoBehaviour
     if (nearbyBlocks.Count > 0)
     {
       List<DistRankModel> closestPerBlock = new List<DistRankModel>(nearbyBlocks.Count);
-      for (int index2 = 0; index2 < nearbyBlocks.Count; ++index2)
+      for (int blockIndex = 0; blockIndex < nearbyBlocks.Count; ++blockIndex)
       {
-        List<VertexModel> otherVertices = nearbyBlocks[index2].GetComponent<BlockDataHolder>().data;
+        List<VertexModel> otherVertices = nearbyBlocks[blockIndex].GetComponent<BlockDataHolder>().data;
         List<DistRankModel> distances = new List<DistRankModel>();
         for (int mainLoopIndex = 0; mainLoopIndex < ownVertices.Count; ++mainLoopIndex)
         {
           for (int subLoopIndex = 0; subLoopIndex < otherVertices.Count; ++subLoopIndex)
           {
-            float sqrMagnitude = (nearbyBlocks[index2].TransformPoint(otherVertices[subLoopIndex].localPosition) - flatModel.TransformPoint(ownVertices[mainLoopIndex].localPosition)).sqrMagnitude;
+            float sqrMagnitude = (nearbyBlocks[blockIndex].TransformPoint(otherVertices[subLoopIndex].localPosition) - flatModel.TransformPoint(ownVertices[mainLoopIndex].localPosition)).sqrMagnitude;
             distances.Add(new DistRankModel(mainLoopIndex, subLoopIndex, sqrMagnitude));
           }
         }
         List<DistRankModel> sortedDistances = distances.OrderBy(go => go.distance).ToList();
         DistRankModel distRankModel = sortedDistances[0];
-        distRankModel.hitListIndex = index2;
+        distRankModel.hitListIndex = blockIndex;
         closestPerBlock.Add(distRankModel);
       }
       // Candidates are tried nearest first, ranked by their single closest vertex pair.
       List<DistRankModel> sortedClosest = closestPerBlock.OrderBy(go => go.distance).ToList();
       List<VertexModel> ownMiddlePoints = ownVertices.FindAll(point => point.middlePointRef.HasValue);
-      for (int index2 = 0; index2 < sortedClosest.Count; ++index2)
+      for (int candidateIndex = 0; candidateIndex < sortedClosest.Count; ++candidateIndex)
       {
-        Transform targetBlock = nearbyBlocks[sortedClosest[index2].hitListIndex];
+        Transform targetBlock = nearbyBlocks[sortedClosest[candidateIndex].hitListIndex];
         List<VertexModel> targetVertices = targetBlock.GetComponent<BlockDataHolder>().data;
         List<VertexModel> targetMiddlePoints = targetVertices.FindAll(point => point.middlePointRef.HasValue);
         List<DistRankModel> middleDistances = new List<DistRankModel>();
@@ -790,10 +786,10 @@ public class BlockLogic : MonoBehaviour
         // Only middle-point pairs within squared distance 0.5 (about 0.71 units) may drive a snap.
         middleDistances.RemoveAll(middle => middle.distance > middlePointDist_Area);
         List<DistRankModel> sortedMiddleDistances = middleDistances.OrderBy(go => go.distance).ToList();
-        for (int index3 = 0; index3 < sortedMiddleDistances.Count; ++index3)
+        for (int middleIndex = 0; middleIndex < sortedMiddleDistances.Count; ++middleIndex)
         {
-          Transform ownMiddle = flatModel.GetChild(ownMiddlePoints[sortedMiddleDistances[index3].idOwn].middlePointRef.Value);
-          Transform targetMiddle = targetBlock.GetChild(targetMiddlePoints[sortedMiddleDistances[index3].idTarget].middlePointRef.Value);
+          Transform ownMiddle = flatModel.GetChild(ownMiddlePoints[sortedMiddleDistances[middleIndex].idOwn].middlePointRef.Value);
+          Transform targetMiddle = targetBlock.GetChild(targetMiddlePoints[sortedMiddleDistances[middleIndex].idTarget].middlePointRef.Value);
           Vector3 ownDir = ownMiddle.rotation * Vector3.forward;
           Vector3 targetDir = targetMiddle.rotation * Vector3.forward;
           float ownAngle = Mathf.Atan2(ownDir.y, ownDir.x) * Mathf.Rad2Deg;
@@ -831,8 +827,8 @@ public class BlockLogic : MonoBehaviour
             }
             else if (Mathf.Abs(angleDelta) <= angleLimit_Inside)
               this.hitBlock.Rotate(axis, angleDelta);
-            Vector3 ownVertexLocal = ownVertices[sortedClosest[index2].idOwn].localPosition;
-            Vector3 targetVertexWorld = nearbyBlocks[sortedClosest[index2].hitListIndex].TransformPoint(targetVertices[sortedClosest[index2].idTarget].localPosition);
+            Vector3 ownVertexLocal = ownVertices[sortedClosest[candidateIndex].idOwn].localPosition;
+            Vector3 targetVertexWorld = nearbyBlocks[sortedClosest[candidateIndex].hitListIndex].TransformPoint(targetVertices[sortedClosest[candidateIndex].idTarget].localPosition);
             // Moves the pivot so the closest own vertex lands exactly on the target vertex.
             this.hitBlock.position = targetVertexWorld - flatModel.rotation * ownVertexLocal;
             if (this.CanWeMoveThere(ownVertices, flatModel) && !this.BoundryCheck(BlockLogic.BoundryType.HitBlock))
@@ -840,8 +836,8 @@ public class BlockLogic : MonoBehaviour
               snapped = true;
               // Pushing both loop indices past their ends stops the search at the first valid
               // snap.
-              index2 = sortedClosest.Count;
-              index3 = sortedMiddleDistances.Count;
+              candidateIndex = sortedClosest.Count;
+              middleIndex = sortedMiddleDistances.Count;
               if (GameFramework.currentMode == GameFramework.ModeType.SinglePlayer || GameFramework.currentMode == GameFramework.ModeType.OnlinePlayer)
               {
                 // The win check runs only when the tray is empty and every pattern model is
