@@ -3,7 +3,7 @@ using System.Text.RegularExpressions;
 using JsonFx.Json;
 using Xunit;
 
-/// <summary>Issue 8: the developer menu on a level of the grid, the editor, its dump, and the dev copy.</summary>
+/// <summary>The developer menu on a level of the grid, the editor, its dump, and the dev copy.</summary>
 public class DevMenuTests {
 	const string reached = "{\"0\":{\"lastTrackedLevel\":0}}";
 

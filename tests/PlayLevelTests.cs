@@ -9,7 +9,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Issue 6: a level played through the host, from the menu; blocks placed where the level file says.</summary>
+/// <summary>A level played through the host, from the menu; blocks placed where the level file says.</summary>
 public class PlayLevelTests {
 	const float held = 5f - 0.1250517f; // depth of a held block; placed blocks and the pattern lie at 5
 
