@@ -31,7 +31,7 @@ public class VertexModelJSON {
 		x = vertModel.localPosition.x;
 		y = vertModel.localPosition.y;
 		if (vertModel.middlePointRef != null) {
-			middlePointRef = (int) vertModel.middlePointRef;
+			middlePointRef = vertModel.middlePointRef;
 		} else {
 			middlePointRef = null;
 		}
@@ -42,7 +42,7 @@ public class VertexModelJSON {
 		VertexModel temp = new VertexModel();
 		temp.localPosition = new Vector3(x, y, 0.0f);
 		if (middlePointRef != null) {
-			temp.middlePointRef = (int) middlePointRef;
+			temp.middlePointRef = middlePointRef;
 		} else {
 			temp.middlePointRef = null;
 		}
